@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace ERespondent.FRM
+{
+    public class DirectionEnergySave : Form
+    {
+    }
+}

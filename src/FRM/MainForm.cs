@@ -1,0 +1,113 @@
+using System;
+using System.Windows.Forms;
+using ERespondent.DAL;
+using ERespondent.Entity;
+using Version = ERespondent.Entity.Version;
+
+namespace ERespondent.FRM
+{
+    /// <summary>
+    /// Главное окно: список отчетов организации и версии выбранного отчета.
+    /// </summary>
+    public class MainForm : Form
+    {
+        private DbAccess _db;
+        private ObservableListSource<Report> _reports;
+        internal ToolStrip toolStrip;
+        internal DataGridView gridReports;
+        internal DataGridView gridVersions;
+        private SplitContainer split;
+
+        public MainForm()
+        {
+            InitializeComponent();
+        }
+
+        internal DbAccess Db { get { return _db; } }
+
+        internal Report CurrentReport
+        {
+            get { return gridReports.CurrentRow == null ? null : gridReports.CurrentRow.DataBoundItem as Report; }
+        }
+
+        internal Version CurrentVersion
+        {
+            get { return gridVersions.CurrentRow == null ? null : gridVersions.CurrentRow.DataBoundItem as Version; }
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            RefreshReports();
+        }
+
+        /// <summary>
+        /// Reads the reports anew in a fresh context, so that what other windows saved shows.
+        /// </summary>
+        internal void RefreshReports()
+        {
+            _db = new DbAccess();
+            _reports = _db.GetAllReport();
+            gridReports.DataSource = _reports;
+            ShowVersions();
+        }
+
+        private void ShowVersions()
+        {
+            gridVersions.DataSource = CurrentReport == null ? null : CurrentReport.Versions;
+        }
+
+        private static DataGridView CreateGrid(string name)
+        {
+            return new DataGridView
+            {
+                Name = name,
+                Dock = DockStyle.Fill,
+                AutoGenerateColumns = false,
+                ReadOnly = true,
+                AllowUserToAddRows = false,
+                AllowUserToDeleteRows = false,
+                MultiSelect = false,
+                RowHeadersVisible = false,
+                SelectionMode = DataGridViewSelectionMode.FullRowSelect,
+                AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill
+            };
+        }
+
+        private static void AddColumn(DataGridView grid, string property, string header)
+        {
+            grid.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = property, HeaderText = header, Name = property });
+        }
+
+        private void InitializeComponent()
+        {
+            toolStrip = new ToolStrip { Name = "toolStrip" };
+            split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, SplitterDistance = 300 };
+            gridReports = CreateGrid("gridReports");
+            gridVersions = CreateGrid("gridVersions");
+
+            AddColumn(gridReports, "KodOrganization", "Код ОКПО");
+            AddColumn(gridReports, "NameOrganization", "Организация");
+            AddColumn(gridReports, "Year", "Год");
+            AddColumn(gridReports, "Quarter", "Квартал");
+            AddColumn(gridReports, "Status", "Статус");
+            AddColumn(gridReports, "Edit", "Изменен");
+            gridReports.SelectionChanged += (sender, e) => ShowVersions();
+
+            AddColumn(gridVersions, "DateEdit", "Создана");
+            AddColumn(gridVersions, "DateLastEdit", "Изменена");
+            AddColumn(gridVersions, "Status", "Статус");
+            AddColumn(gridVersions, "ControlFunction", "Контроль");
+            AddColumn(gridVersions, "Agree", "Дата согласования");
+
+            split.Panel1.Controls.Add(gridReports);
+            split.Panel2.Controls.Add(gridVersions);
+            Controls.Add(split);
+            Controls.Add(toolStrip);
+            ClientSize = new System.Drawing.Size(900, 600);
+            Name = "MainForm";
+            StartPosition = FormStartPosition.CenterScreen;
+            Text = "Е-Респондент: отчеты об экономии топливно-энергетических ресурсов";
+        }
+    }
+}
