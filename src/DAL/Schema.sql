@@ -172,3 +172,12 @@ CREATE TABLE [Version] (
     [Agree] datetime,
     FOREIGN KEY ([ReportId]) REFERENCES [Reports]([ReportId]) ON DELETE CASCADE
 );
+-- Reference lists a new database starts with.
+INSERT INTO [TypeFuelEnergy] ([CodeTypeFuel], [TypeFuel]) VALUES
+    (100, 'Природный газ'), (200, 'Мазут топочный'), (300, 'Уголь каменный'), (400, 'Торф топливный'),
+    (500, 'Дрова'), (600, 'Электрическая энергия'), (700, 'Тепловая энергия');
+INSERT INTO [DestinationSave] ([CodeDirection], [DestinationsSave], [Unit]) VALUES
+    (1100, 'Внедрение энергоэффективного оборудования', 'шт.'),
+    (1200, 'Оптимизация систем теплоснабжения', 'Гкал'),
+    (1400, 'Модернизация систем освещения', 'шт.'),
+    (1500, 'Использование местных видов топлива', 'т у.т.');

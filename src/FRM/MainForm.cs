@@ -57,6 +57,58 @@ namespace ERespondent.FRM
             gridVersions.DataSource = CurrentReport == null ? null : CurrentReport.Versions;
         }
 
+        #region Actions
+        private void AddButton(string text, EventHandler handler)
+        {
+            toolStrip.Items.Add(new ToolStripButton(text, null, handler) { Name = text });
+        }
+
+        private bool Confirm(string question)
+        {
+            return MessageBox.Show(this, question, Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
+        }
+
+        private void ShowPanel(ReportPanel panel)
+        {
+            using (panel)
+            {
+                panel.ShowDialog(this);
+            }
+            RefreshReports();
+        }
+
+        private void NewReport(object sender, EventArgs e)
+        {
+            using (var dialog = new NewReportForm(_db.GetAllOKPO()))
+            {
+                if (dialog.ShowDialog(this) != DialogResult.OK) return;
+                ShowPanel(ReportPanel.Create(dialog.Organization.Okpo, dialog.Organization.NameOrganization, dialog.Year, dialog.Quarter));
+            }
+        }
+
+        private void OpenVersion(object sender, EventArgs e)
+        {
+            if (CurrentVersion != null) ShowPanel(ReportPanel.Open(CurrentVersion.VersionId));
+        }
+
+        private void DeleteReport(object sender, EventArgs e)
+        {
+            if (CurrentReport == null || !Confirm("Удалить выбранный отчет со всеми версиями?")) return;
+            _reports.Remove(CurrentReport);
+            _db.Save();
+            RefreshReports();
+        }
+
+        /// <summary>The last version of a report takes the report with it (DbAccess).</summary>
+        private void DeleteVersion(object sender, EventArgs e)
+        {
+            if (CurrentVersion == null || !Confirm("Удалить выбранную версию отчета?")) return;
+            _db.RemoveVersion(CurrentVersion);
+            _db.Save();
+            RefreshReports();
+        }
+        #endregion
+
         private static DataGridView CreateGrid(string name)
         {
             return new DataGridView
@@ -93,6 +145,11 @@ namespace ERespondent.FRM
             AddColumn(gridReports, "Status", "Статус");
             AddColumn(gridReports, "Edit", "Изменен");
             gridReports.SelectionChanged += (sender, e) => ShowVersions();
+            gridVersions.CellDoubleClick += (sender, e) => OpenVersion(sender, e);
+            AddButton("Новый отчет", NewReport);
+            AddButton("Открыть", OpenVersion);
+            AddButton("Удалить отчет", DeleteReport);
+            AddButton("Удалить версию", DeleteVersion);
 
             AddColumn(gridVersions, "DateEdit", "Создана");
             AddColumn(gridVersions, "DateLastEdit", "Изменена");

@@ -1,0 +1,119 @@
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using ERespondent.CLS.UtilityFunction;
+using ERespondent.CLS.Validation;
+using ERespondent.DAL;
+using ERespondent.Entity;
+using ERespondent.FRM;
+using Xunit;
+
+namespace ERespondent.Tests
+{
+    public class ReportPanelTests
+    {
+        private static BindingList<Section1_TER>[] NewReport(DbAccess db, out Entity.Version version)
+        {
+            BindingList<Section1_TER>[] s1;
+            BindingList<Section2_MVT>[] s2;
+            Section3_Plan plan;
+            Section3_Task task;
+            Comment comment;
+            version = db.CreateReport("123456789", "ОАО", "2020", "3", out s1, out s2, out plan, out task, out comment);
+            return s1;
+        }
+
+        private static Section1_TER AddRow(BindingList<Section1_TER> list, string name)
+        {
+            var row = list.AddNew();
+            row.NameMeropr = name;
+            list.EndNew(list.Count - 1);
+            return row;
+        }
+
+        [Fact]
+        public void RowsAddedToTablesOneAndThreeComeBackWithTheirPrz1()
+        {
+            var db = TestDb.Fresh();
+            Entity.Version created;
+            var s1 = NewReport(db, out created);
+            AddRow(s1[0], "Замена котла").KodNapr = 1200;
+            AddRow(s1[2], "Освещение");
+            db.Save();
+
+            BindingList<Section1_TER>[] reopened;
+            BindingList<Section2_MVT>[] s2;
+            Section3_Plan plan;
+            Section3_Task task;
+            Comment comment;
+            var version = new DbAccess().OpenReport(created.VersionId, out reopened, out s2, out plan, out task, out comment);
+            var first = reopened[0].Single();
+            Assert.Equal((byte)1, first.PRZ1);
+            Assert.Equal(1200, first.KodNapr);
+            Assert.Equal(123456789L, first.KodOrganization);
+            Assert.Equal((byte)3, reopened[2].Single().PRZ1);
+            Assert.Empty(reopened[1]);
+            Assert.Equal(2, version.Section1_TER.Count);
+        }
+
+        private static MonthCalendar LoadedCalendar(string table, int year, int quarter)
+        {
+            var control = new GridCalendarControl(null, 1, table, year, quarter);
+            new PopupControl.Popup(control);
+            typeof(GridCalendarControl).GetMethod("GridCalendarControl_Load", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(control, new object[] { control, EventArgs.Empty });
+            return (MonthCalendar)typeof(GridCalendarControl).GetField("calendar", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+        }
+
+        [Fact]
+        public void CalendarAllowsTheReportYearUpToItsQuarterInT1AndThePreviousQuarterInT3()
+        {
+            var t1 = LoadedCalendar("T1", 2020, 3);
+            Assert.Equal(new DateTime(2020, 1, 1), t1.MinDate);
+            Assert.Equal(new DateTime(2020, 9, 30), t1.MaxDate);
+            var t3 = LoadedCalendar("T3", 2020, 1);
+            Assert.Equal(new DateTime(2019, 1, 1), t3.MinDate);
+            Assert.Equal(new DateTime(2019, 12, 31), t3.MaxDate);
+        }
+
+        [Fact]
+        public void CodeAndTotalRowsAreLockedAndDeletingTheTotalOnlyClearsItsCheckbox()
+        {
+            var db = TestDb.Fresh();
+            Entity.Version created;
+            var s1 = NewReport(db, out created);
+            AddRow(s1[2], "Топливо").PRZ2 = 1;
+            AddRow(s1[2], "Котел");
+            AddRow(s1[2], "Всего по разделу 1").PRZ3 = 1;
+            db.Save();
+
+            var panel = ReportPanel.Open(created.VersionId);
+            panel.Show();
+            var grid = (DataGridView)panel.Controls.Find("Section1_gridTable3", true).Single();
+            Assert.Equal(new[] { true, false, true }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.ReadOnly).ToArray());
+            Assert.True(panel.checkBoxTable3.Checked);
+
+            grid.CurrentCell = grid[1, 2];
+            DeleteRow.DeleteSection1(panel, grid);
+            Assert.False(panel.checkBoxTable3.Checked);
+            Assert.Equal(3, grid.Rows.Count);
+            panel.Hide();
+        }
+
+        [Fact]
+        public void DatesMustFallInTheReportYearOrAtMostTwoYearsBefore()
+        {
+            string error;
+            Assert.True(CustomValidator.ValidateDate("2020-05-01", 2020, out error, true));
+            Assert.False(CustomValidator.ValidateDate("2019-05-01", 2020, out error, true));
+            Assert.Equal("Некорректная дата. Проверьте год внедрения.", error);
+            Assert.True(CustomValidator.ValidateDate("2018-05-01", 2020, out error));
+            Assert.False(CustomValidator.ValidateDate("2017-12-31", 2020, out error));
+            Assert.False(CustomValidator.ValidateDate("31.31.2020", 2020, out error));
+            Assert.Equal("Некорректная дата.", error);
+            Assert.True(CustomValidator.ValidateDate("", 2020, out error, true));
+        }
+    }
+}
