@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using ERespondent.CLS.UtilityFunction;
 using ERespondent.DAL;
 using ERespondent.Entity;
 using Version = ERespondent.Entity.Version;
@@ -99,6 +100,26 @@ namespace ERespondent.FRM
             RefreshReports();
         }
 
+        /// <summary>The selected version as a new report for the organisation and period asked.</summary>
+        private void CopyReport(object sender, EventArgs e)
+        {
+            if (CurrentVersion == null) return;
+            using (var dialog = new NewReportForm(_db.GetAllOKPO()))
+            {
+                if (dialog.ShowDialog(this) != DialogResult.OK) return;
+                new CopyEntity(CurrentVersion).CopyAsNew(Convert.ToInt64(dialog.Organization.Okpo), dialog.Organization.NameOrganization,
+                                                         Convert.ToInt16(dialog.Year), Convert.ToByte(dialog.Quarter));
+            }
+            RefreshReports();
+        }
+
+        private void NewVersion(object sender, EventArgs e)
+        {
+            if (CurrentVersion == null) return;
+            new CopyEntity(CurrentVersion).CopyDublicate();
+            RefreshReports();
+        }
+
         /// <summary>The last version of a report takes the report with it (DbAccess).</summary>
         private void DeleteVersion(object sender, EventArgs e)
         {
@@ -148,6 +169,8 @@ namespace ERespondent.FRM
             gridVersions.CellDoubleClick += (sender, e) => OpenVersion(sender, e);
             AddButton("Новый отчет", NewReport);
             AddButton("Открыть", OpenVersion);
+            AddButton("Копировать", CopyReport);
+            AddButton("Новая версия", NewVersion);
             AddButton("Удалить отчет", DeleteReport);
             AddButton("Удалить версию", DeleteVersion);
 

@@ -97,9 +97,23 @@ namespace ERespondent.CLS.UtilityFunction
 
         }
 
+        /// <summary>
+        /// Adds a copy of the original version to the same report as its new version, with its own
+        /// dates, not yet controlled and without agreement date or receipts.
+        /// </summary>
         public void CopyDublicate()
         {
-
+            DbAccess dbAcc = new DbAccess();
+            Version newVersion = dbAcc.CopyVersion(_origVersion);
+            DateTime editTime = DateTime.Now;
+            newVersion.DateEdit = editTime;
+            newVersion.DateLastEdit = editTime;
+            newVersion.Status = "Формирование";
+            newVersion.ControlFunction = "Не пройден";
+            newVersion.Agree = null;
+            newVersion.Tickets.Clear();
+            dbAcc.AddVersion(newVersion);
+            dbAcc.Save();
         }
     }
 }
