@@ -48,6 +48,34 @@ namespace ERespondent.FRM
             textBoxNameDir.Text = _rowEdit.Cells[2].Value != null ? _rowEdit.Cells[2].Value.ToString() : null;
             textBoxUnit.Text = _rowEdit.Cells[3].Value != null ? _rowEdit.Cells[3].Value.ToString() : null;
         }
+        /// <summary>
+        /// Writes the boxes into the edited row, or adds a new direction to the list window.
+        /// </summary>
+        private void buttonOk_Click(object sender, EventArgs e)
+        {
+            int? code;
+            try
+            {
+                code = String.IsNullOrEmpty(textBoxKod.Text) ? null : (int?)Convert.ToInt32(textBoxKod.Text);
+            }
+            catch (FormatException)
+            {
+                MessageBox.Show(this, "Код направления должен быть числом.", Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
+            if (_rowEdit != null)
+            {
+                _rowEdit.Cells[1].Value = code;
+                _rowEdit.Cells[2].Value = textBoxNameDir.Text;
+                _rowEdit.Cells[3].Value = textBoxUnit.Text;
+            }
+            else
+            {
+                _form.AddDirection(new Entity.DestinationSave { CodeDirection = code, DestinationsSave = textBoxNameDir.Text, Unit = textBoxUnit.Text });
+            }
+            Close();
+        }
+
         private void buttonCancel_Click(object sender, EventArgs e)
         {
             Close();
@@ -137,6 +165,7 @@ namespace ERespondent.FRM
             buttonOk.TabIndex = 6;
             buttonOk.Text = "OK";
             buttonOk.UseVisualStyleBackColor = true;
+            buttonOk.Click += new EventHandler(buttonOk_Click);
             // 
             // buttonCancel
             // 

@@ -100,6 +100,14 @@ namespace ERespondent.FRM
             RefreshReports();
         }
 
+        private void ShowReferenceList(Form list)
+        {
+            using (list)
+            {
+                list.ShowDialog(this);
+            }
+        }
+
         /// <summary>The selected version as a new report for the organisation and period asked.</summary>
         private void CopyReport(object sender, EventArgs e)
         {
@@ -154,7 +162,7 @@ namespace ERespondent.FRM
 
         private void InitializeComponent()
         {
-            toolStrip = new ToolStrip { Name = "toolStrip" };
+            toolStrip = new ToolStrip { Name = "toolStrip", LayoutStyle = ToolStripLayoutStyle.Flow };
             split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, SplitterDistance = 300 };
             gridReports = CreateGrid("gridReports");
             gridVersions = CreateGrid("gridVersions");
@@ -173,6 +181,8 @@ namespace ERespondent.FRM
             AddButton("Новая версия", NewVersion);
             AddButton("Удалить отчет", DeleteReport);
             AddButton("Удалить версию", DeleteVersion);
+            AddButton("Справочник ОКПО", (sender, e) => ShowReferenceList(new OkpoList()));
+            AddButton("Направления", (sender, e) => ShowReferenceList(new DirectionEnergySave()));
 
             AddColumn(gridVersions, "DateEdit", "Создана");
             AddColumn(gridVersions, "DateLastEdit", "Изменена");
