@@ -100,7 +100,7 @@ namespace ERespondent.FRM
             RefreshReports();
         }
 
-        private void ShowReferenceList(Form list)
+        private void ShowWindow(Form list)
         {
             using (list)
             {
@@ -181,8 +181,9 @@ namespace ERespondent.FRM
             AddButton("Новая версия", NewVersion);
             AddButton("Удалить отчет", DeleteReport);
             AddButton("Удалить версию", DeleteVersion);
-            AddButton("Справочник ОКПО", (sender, e) => ShowReferenceList(new OkpoList()));
-            AddButton("Направления", (sender, e) => ShowReferenceList(new DirectionEnergySave()));
+            AddButton("Справочник ОКПО", (sender, e) => ShowWindow(new OkpoList()));
+            AddButton("Направления", (sender, e) => ShowWindow(new DirectionEnergySave()));
+            AddButton("Обновления", (sender, e) => ShowWindow(new UpdateForm()));
 
             AddColumn(gridVersions, "DateEdit", "Создана");
             AddColumn(gridVersions, "DateLastEdit", "Изменена");
