@@ -1,6 +1,10 @@
 using System;
 using System.Windows.Forms;
+using System.Data.Entity;
+using System.Linq;
+using ERespondent.CLS.Parser;
 using ERespondent.CLS.UtilityFunction;
+using ERespondent.CLS.XML;
 using ERespondent.DAL;
 using ERespondent.Entity;
 using Version = ERespondent.Entity.Version;
@@ -128,6 +132,48 @@ namespace ERespondent.FRM
             RefreshReports();
         }
 
+        private void ImportFile(object sender, EventArgs e)
+        {
+            using (var dialog = new ImportFileReport())
+            {
+                if (dialog.ShowDialog(this) != DialogResult.OK) return;
+                Report report;
+                try
+                {
+                    report = new XmlFileReport().ImportReport(Report4Energo.Load(dialog.PathToXmlFile));
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(this, "Файл не является отчетом или поврежден. " + ex.Message, "Импорт отчета", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
+                _db.AddReport(report);
+                _db.Save();
+            }
+            RefreshReports();
+        }
+
+        /// <summary>The selected version, read without EF proxies, as an XmlFileReport.</summary>
+        private void ExportVersion(object sender, EventArgs e)
+        {
+            if (CurrentVersion == null) return;
+            using (var dialog = new SaveFileDialog { Filter = "Xml документ (*.xml)|*.xml" })
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK) Export(CurrentVersion.VersionId, dialog.FileName);
+            }
+        }
+
+        internal static void Export(int versionId, string path)
+        {
+            var db = new DbAccess();
+            db.Context.Configuration.ProxyCreationEnabled = false;
+            var version = db.Context.Versions.AsNoTracking()
+                .Include(v => v.Report).Include(v => v.Section1_TER).Include(v => v.Section2_MVT).Include(v => v.Section3_Plan)
+                .Include(v => v.Section3_Task).Include(v => v.Comments).Include(v => v.Tickets)
+                .Single(v => v.VersionId == versionId);
+            new XmlFileReport(version).Save(path);
+        }
+
         /// <summary>The last version of a report takes the report with it (DbAccess).</summary>
         private void DeleteVersion(object sender, EventArgs e)
         {
@@ -181,6 +227,8 @@ namespace ERespondent.FRM
             AddButton("Новая версия", NewVersion);
             AddButton("Удалить отчет", DeleteReport);
             AddButton("Удалить версию", DeleteVersion);
+            AddButton("Импорт из файла", ImportFile);
+            AddButton("Экспорт в файл", ExportVersion);
             AddButton("Справочник ОКПО", (sender, e) => ShowWindow(new OkpoList()));
             AddButton("Направления", (sender, e) => ShowWindow(new DirectionEnergySave()));
             AddButton("Обновления", (sender, e) => ShowWindow(new UpdateForm()));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using ERespondent.CLS.Parser;
@@ -60,6 +61,26 @@ namespace ERespondent.CLS.XML
             CurrentReport = version.Report;
 
            
+        }
+
+        /// <summary>
+        /// Writes the snapshot to a file. The entities' navigation properties are left out, since
+        /// the graph loops back through them; the version must be loaded without EF proxies.
+        /// </summary>
+        public void Save(string path)
+        {
+            var overrides = new XmlAttributeOverrides();
+            foreach (var type in new[] { typeof(Report), typeof(Section1_TER), typeof(Section2_MVT), typeof(Section3_Plan), typeof(Section3_Task), typeof(Comment), typeof(Ticket) })
+            {
+                foreach (var property in type.GetProperties().Where(p => !p.PropertyType.IsValueType && p.PropertyType != typeof(string)))
+                {
+                    overrides.Add(type, property.Name, new XmlAttributes { XmlIgnore = true });
+                }
+            }
+            using (var stream = File.Create(path))
+            {
+                new XmlSerializer(typeof(XmlFileReport), overrides).Serialize(stream, this);
+            }
         }
 
         /// <summary>
