@@ -2,11 +2,14 @@ using System;
 using System.Windows.Forms;
 using System.Data.Entity;
 using System.Linq;
+using Cryptos;
 using ERespondent.CLS.Parser;
+using ERespondent.CLS.Send;
 using ERespondent.CLS.UtilityFunction;
 using ERespondent.CLS.XML;
 using ERespondent.DAL;
 using ERespondent.Entity;
+using ERespondent.Properties;
 using Version = ERespondent.Entity.Version;
 
 namespace ERespondent.FRM
@@ -174,6 +177,42 @@ namespace ERespondent.FRM
             new XmlFileReport(version).Save(path);
         }
 
+        /// <summary>
+        /// Signs and sends the selected version to its region's receiving centre; the receipt is
+        /// saved with the version.
+        /// </summary>
+        private void SendVersion(object sender, EventArgs e)
+        {
+            var version = CurrentVersion;
+            if (version == null) return;
+            new CustomUserProxy().SetProxy();
+            string region = FindRegionServer.ChangeServer(Convert.ToString(version.Report.KodOrganization));
+            var send = new SendReport(new Uri(string.Format(Settings.Default.ReceivingCenterAddress, region)));
+            send.CompileTicket += (s, args) =>
+            {
+                _db.Save();
+                ShowTicket(version);
+                RefreshReports();
+            };
+            try
+            {
+                send.Send(version, new AvCryptMail());
+            }
+            catch (ArgumentNullException)
+            {
+                // XmlCompile writes the contact person's name and phone, which must be filled in.
+                MessageBox.Show(this, "Заполните фамилию исполнителя и телефон в контактных данных отчета.", "Отправка", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+        }
+
+        private void ShowTicket(Version version)
+        {
+            var ticket = version == null ? null : version.Tickets.FirstOrDefault();
+            if (ticket == null) return;
+            MessageBox.Show(this, ticket.FinalResultString() + "\n\n" + ticket.DetalizationValue + "\n" + ticket.Period + "; " + ticket.DateProcessing,
+                            "Квитанция", MessageBoxButtons.OK, ticket.FinalResultNotNull() ? MessageBoxIcon.Information : MessageBoxIcon.Warning);
+        }
+
         /// <summary>The last version of a report takes the report with it (DbAccess).</summary>
         private void DeleteVersion(object sender, EventArgs e)
         {
@@ -227,6 +266,8 @@ namespace ERespondent.FRM
             AddButton("Новая версия", NewVersion);
             AddButton("Удалить отчет", DeleteReport);
             AddButton("Удалить версию", DeleteVersion);
+            AddButton("Отправить", SendVersion);
+            AddButton("Квитанция", (sender, e) => ShowTicket(CurrentVersion));
             AddButton("Импорт из файла", ImportFile);
             AddButton("Экспорт в файл", ExportVersion);
             AddButton("Справочник ОКПО", (sender, e) => ShowWindow(new OkpoList()));

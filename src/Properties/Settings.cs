@@ -20,6 +20,15 @@ namespace ERespondent.Properties
             set { this["ConnectionDB"] = value; }
         }
 
+        /// <summary>Address of the receiving centre; {0} is the region (FindRegionServer).</summary>
+        [UserScopedSetting]
+        [DefaultSettingValue("http://127.0.0.1:8733/Region{0}/ServiceReceive")]
+        public string ReceivingCenterAddress
+        {
+            get { return (string)this["ReceivingCenterAddress"]; }
+            set { this["ReceivingCenterAddress"] = value; }
+        }
+
         [UserScopedSetting]
         [DefaultSettingValue("")]
         public string ProxyHost
