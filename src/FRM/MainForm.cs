@@ -8,6 +8,7 @@ using ERespondent.CLS.Send;
 using ERespondent.CLS.UtilityFunction;
 using ERespondent.CLS.XML;
 using ERespondent.DAL;
+using ERespondent.DataBaseImport;
 using ERespondent.Entity;
 using ERespondent.Properties;
 using Version = ERespondent.Entity.Version;
@@ -270,6 +271,11 @@ namespace ERespondent.FRM
             AddButton("Квитанция", (sender, e) => ShowTicket(CurrentVersion));
             AddButton("Импорт из файла", ImportFile);
             AddButton("Экспорт в файл", ExportVersion);
+            AddButton("Импорт из старой базы", (sender, e) =>
+            {
+                new ImportDb().StartImport();
+                RefreshReports();
+            });
             AddButton("Справочник ОКПО", (sender, e) => ShowWindow(new OkpoList()));
             AddButton("Направления", (sender, e) => ShowWindow(new DirectionEnergySave()));
             AddButton("Обновления", (sender, e) => ShowWindow(new UpdateForm()));
