@@ -39,27 +39,9 @@ namespace ERespondent.FRM
             get { return dataGridViewDirections.CurrentRow == null ? null : dataGridViewDirections.CurrentRow.DataBoundItem as DestinationSave; }
         }
 
-        private void AddButton(FlowLayoutPanel panel, string text, EventHandler handler)
-        {
-            var button = new Button { Text = text, Width = 110 };
-            button.Click += handler;
-            panel.Controls.Add(button);
-        }
-
         private void InitializeComponent()
         {
-            dataGridViewDirections = new DataGridView
-            {
-                Dock = DockStyle.Fill,
-                ReadOnly = true,
-                AllowUserToAddRows = false,
-                AllowUserToDeleteRows = false,
-                RowHeadersVisible = false,
-                MultiSelect = false,
-                SelectionMode = DataGridViewSelectionMode.FullRowSelect,
-                AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill,
-                AutoGenerateColumns = false
-            };
+            dataGridViewDirections = MainForm.CreateGrid("dataGridViewDirections");
             // Cells 1, 2 and 3 are the code, name and unit that DirectionEnergySaveAddEdit reads.
             dataGridViewDirections.Columns.AddRange(
                 new DataGridViewTextBoxColumn { DataPropertyName = "CodeRecord", Visible = false },
@@ -67,20 +49,20 @@ namespace ERespondent.FRM
                 new DataGridViewTextBoxColumn { DataPropertyName = "DestinationsSave", HeaderText = "Наименование мероприятия", FillWeight = 300 },
                 new DataGridViewTextBoxColumn { DataPropertyName = "Unit", HeaderText = "Единица измерения" });
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 34, FlowDirection = FlowDirection.RightToLeft };
-            AddButton(buttons, "Сохранить", (sender, e) => SaveDirections());
-            AddButton(buttons, "Удалить", (sender, e) =>
+            MainForm.AddButton(buttons, "Сохранить", (sender, e) => SaveDirections());
+            MainForm.AddButton(buttons, "Удалить", (sender, e) =>
             {
                 var direction = Current;
                 if (direction == null) return;
                 _db.Context.DestinationSaves.Remove(direction);
                 _directions.Remove(direction);
             });
-            AddButton(buttons, "Изменить", (sender, e) =>
+            MainForm.AddButton(buttons, "Изменить", (sender, e) =>
             {
                 if (dataGridViewDirections.CurrentRow != null)
                     new DirectionEnergySaveAddEdit(this, dataGridViewDirections.CurrentRow).ShowDialog(this);
             });
-            AddButton(buttons, "Добавить", (sender, e) => new DirectionEnergySaveAddEdit(this).ShowDialog(this));
+            MainForm.AddButton(buttons, "Добавить", (sender, e) => new DirectionEnergySaveAddEdit(this).ShowDialog(this));
             Controls.Add(dataGridViewDirections);
             Controls.Add(buttons);
             ClientSize = new Size(800, 450);

@@ -224,7 +224,8 @@ namespace ERespondent.FRM
         }
         #endregion
 
-        private static DataGridView CreateGrid(string name)
+        /// <summary>A read-only list grid, as the main window and the reference lists show.</summary>
+        internal static DataGridView CreateGrid(string name)
         {
             return new DataGridView
             {
@@ -239,6 +240,14 @@ namespace ERespondent.FRM
                 SelectionMode = DataGridViewSelectionMode.FullRowSelect,
                 AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill
             };
+        }
+
+        /// <summary>A button of a reference list's button row.</summary>
+        internal static void AddButton(FlowLayoutPanel panel, string text, EventHandler handler)
+        {
+            var button = new Button { Text = text, Width = 110 };
+            button.Click += handler;
+            panel.Controls.Add(button);
         }
 
         private static void AddColumn(DataGridView grid, string property, string header)

@@ -87,34 +87,16 @@ namespace ERespondent.FRM
             }
         }
 
-        private void AddButton(FlowLayoutPanel panel, string text, EventHandler handler)
-        {
-            var button = new Button { Text = text, Width = 110 };
-            button.Click += handler;
-            panel.Controls.Add(button);
-        }
-
         private void InitializeComponent()
         {
-            gridOkpo = new DataGridView
-            {
-                Dock = DockStyle.Fill,
-                AutoGenerateColumns = false,
-                ReadOnly = true,
-                AllowUserToAddRows = false,
-                AllowUserToDeleteRows = false,
-                RowHeadersVisible = false,
-                MultiSelect = false,
-                SelectionMode = DataGridViewSelectionMode.FullRowSelect,
-                AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill
-            };
+            gridOkpo = MainForm.CreateGrid("gridOkpo");
             gridOkpo.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "CodeOKPO", HeaderText = "Код ОКПО" });
             gridOkpo.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "NameOrganization", HeaderText = "Наименование организации", FillWeight = 300 });
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 34, FlowDirection = FlowDirection.RightToLeft };
-            AddButton(buttons, "Сохранить", (sender, e) => SaveOrganizations());
-            AddButton(buttons, "Удалить", (sender, e) => { if (Current != null) Delete(Current); });
-            AddButton(buttons, "Изменить", (sender, e) => { if (Current != null) Edit(Current); });
-            AddButton(buttons, "Добавить", (sender, e) => Edit(null));
+            MainForm.AddButton(buttons, "Сохранить", (sender, e) => SaveOrganizations());
+            MainForm.AddButton(buttons, "Удалить", (sender, e) => { if (Current != null) Delete(Current); });
+            MainForm.AddButton(buttons, "Изменить", (sender, e) => { if (Current != null) Edit(Current); });
+            MainForm.AddButton(buttons, "Добавить", (sender, e) => Edit(null));
             Controls.Add(gridOkpo);
             Controls.Add(buttons);
             ClientSize = new Size(700, 450);
