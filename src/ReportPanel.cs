@@ -233,9 +233,8 @@ namespace ERespondent
         }
 
         /// <summary>
-        /// The picked cell becomes current, so that a pick in the new-row line starts that row in
-        /// the bound list before the picker writes into it, and is out of edit, so that the
-        /// editor's text does not overwrite the picked value.
+        /// The picked cell becomes current and is out of edit, so that the editor's text does not
+        /// overwrite the picked value.
         /// </summary>
         private static void EnsureRow(DataGridView grid, int rowIndex, int columnIndex)
         {
@@ -371,8 +370,7 @@ namespace ERespondent
         }
 
         /// <summary>
-        /// Rows keep the order they have in their table. Blank rows (a new-row line that was only
-        /// clicked) are not saved.
+        /// Rows keep the order they have in their table. Rows added and left blank are not saved.
         /// </summary>
         internal void SaveReport()
         {
@@ -390,8 +388,8 @@ namespace ERespondent
 
         /// <summary>
         /// Changes the bound lists with the grids looking away, then shows them the result: Mono's
-        /// grid starts a new row whenever its new-row line turns current, and takes only its own
-        /// row out on Rows.RemoveAt.
+        /// grid loses track of rows taken out of its list under it, and takes only its own row out
+        /// on Rows.RemoveAt.
         /// </summary>
         private void Quietly(Action change)
         {
