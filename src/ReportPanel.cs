@@ -55,6 +55,7 @@ namespace ERespondent
         private readonly DataGridView[] _grids = new DataGridView[6];
         private readonly BindingSource[] _sources = new BindingSource[6];
         private bool _closeWithoutQuestion;
+        private PopupControl.Popup _calendarPopup;
 
         internal CheckBox checkBoxTable1;
         internal CheckBox checkBoxTable2;
@@ -163,11 +164,7 @@ namespace ERespondent
             grid.CellEndEdit += Grid_CellEndEdit;
             grid.CellFormatting += Grid_CellFormatting;
             grid.DataError += Grid_DataError;
-            grid.DataBindingComplete += (sender, e) =>
-            {
-                if (section == 1) grid.PaintTableS1();
-                else grid.PaintTableS2();
-            };
+            grid.DataBindingComplete += (sender, e) => PaintTable(grid);
             _grids[(section - 1) * 3 + table] = grid;
             if (table == 0) SetWorkGrid(grid, section);
             return grid;
@@ -222,6 +219,13 @@ namespace ERespondent
             else GridSection2 = grid;
         }
 
+        /// <summary>Shades and locks the code and total rows (PaintTableS1/S2).</summary>
+        private static void PaintTable(DataGridView grid)
+        {
+            if (SectionOf(grid) == 1) grid.PaintTableS1();
+            else grid.PaintTableS2();
+        }
+
         private static int SectionOf(DataGridView grid)
         {
             return grid.Name.StartsWith("Section1") ? 1 : 2;
@@ -264,7 +268,9 @@ namespace ERespondent
                 var calendar = new GridCalendarControl(this, section, (string)grid.Tag,
                                                        Convert.ToInt32(_version.Report.Year), Convert.ToInt32(_version.Report.Quarter));
                 var cell = grid.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, false);
-                new PopupControl.Popup(calendar).Show(grid, cell.Left, cell.Bottom);
+                if (_calendarPopup != null) _calendarPopup.Dispose();
+                _calendarPopup = new PopupControl.Popup(calendar);
+                _calendarPopup.Show(grid, cell.Left, cell.Bottom);
             }
         }
 
@@ -362,11 +368,22 @@ namespace ERespondent
             var item = grid.CurrentRow == null ? null : grid.CurrentRow.DataBoundItem;
             if (grid == GridSection1) DeleteRow.DeleteSection1(this, grid);
             else DeleteRow.DeleteSection2(this, grid);
+            RemoveLeftItem(grid, item);
+        }
+
+        /// <summary>Rows.RemoveAt that takes the row's item out of the report too (PopupForm's code 1).</summary>
+        internal void RemoveRow(DataGridView grid, int rowIndex)
+        {
+            var item = grid.Rows[rowIndex].DataBoundItem;
+            grid.Rows.RemoveAt(rowIndex);
+            RemoveLeftItem(grid, item);
+        }
+
+        /// <summary>Mono's Rows.RemoveAt leaves the removed row's item in the bound list.</summary>
+        private void RemoveLeftItem(DataGridView grid, object item)
+        {
             var list = ((BindingSource)grid.DataSource).List;
-            if (item != null && grid.Rows.Count < list.Count)
-            {
-                Quietly(() => list.Remove(item));
-            }
+            if (item != null && grid.Rows.Count < list.Count) Quietly(() => list.Remove(item));
         }
 
         /// <summary>
@@ -375,6 +392,7 @@ namespace ERespondent
         internal void SaveReport()
         {
             Validate();
+            EndEdits();
             Quietly(() =>
             {
                 foreach (IBindingList list in _bindingCollectionS1.Cast<IBindingList>().Concat(_bindingCollectionS2))
@@ -389,16 +407,18 @@ namespace ERespondent
         /// <summary>
         /// Changes the bound lists with the grids looking away, then shows them the result: Mono's
         /// grid loses track of rows taken out of its list under it, and takes only its own row out
-        /// on Rows.RemoveAt.
+        /// on Rows.RemoveAt. Mono raises no DataBindingComplete after the reset, so the rows are
+        /// painted here.
         /// </summary>
         private void Quietly(Action change)
         {
             foreach (var source in _sources) source.RaiseListChangedEvents = false;
             change();
-            foreach (var source in _sources)
+            for (int i = 0; i < _sources.Length; i++)
             {
-                source.RaiseListChangedEvents = true;
-                source.ResetBindings(false);
+                _sources[i].RaiseListChangedEvents = true;
+                _sources[i].ResetBindings(false);
+                PaintTable(_grids[i]);
             }
         }
 
@@ -435,8 +455,15 @@ namespace ERespondent
             Close();
         }
 
+        /// <summary>Commits an open cell editor, which Validate() does not on Mono.</summary>
+        private void EndEdits()
+        {
+            foreach (var grid in _grids.Concat(new[] { gridPlan, gridTask })) grid.EndEdit();
+        }
+
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
+            EndEdits();
             if (!_closeWithoutQuestion && _db.HasChanges())
             {
                 var answer = MessageBox.Show(this, "Сохранить изменения отчета?", "Закрытие отчета",
@@ -445,6 +472,16 @@ namespace ERespondent
                 else if (answer == DialogResult.Cancel) e.Cancel = true;
             }
             base.OnFormClosing(e);
+        }
+
+        /// <summary>
+        /// The calendar's popup goes here, on this thread: Mono's finalizer would dispose the
+        /// calendar on its own thread and end the program.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && _calendarPopup != null) _calendarPopup.Dispose();
+            base.Dispose(disposing);
         }
         #endregion
 

@@ -142,7 +142,7 @@ namespace ERespondent.DAL
             {
                 OKPO okpoItem =
                     _context.OKPOes.Local
-                        .Where(o => o.CodeRecord == okpo2.CodeRecord)
+                        .Where(o => o == okpo2 || (okpo2.CodeRecord != 0 && o.CodeRecord == okpo2.CodeRecord))
                         .FirstOrDefault();
                 if (okpoItem != null)
                 {

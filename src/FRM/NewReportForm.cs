@@ -42,9 +42,9 @@ namespace ERespondent.FRM
         private void buttonOk_Click(object sender, EventArgs e)
         {
             long code;
-            if (!long.TryParse(Organization.Okpo, out code))
+            if (!long.TryParse(Organization.Okpo, out code) || code < 100000000)
             {
-                MessageBox.Show(this, "Код ОКПО должен состоять из цифр.", "Новый отчет", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(this, "Код ОКПО должен состоять не менее чем из 9 цифр.", "Новый отчет", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
             DialogResult = DialogResult.OK;

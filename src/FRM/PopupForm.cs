@@ -91,7 +91,7 @@ namespace ERespondent.FRM
                         try
                         {
                             if (row.Cells[1].Value.ToString().Equals("1")) // Код мероприятия равен 1
-                                _f.GridSection1.Rows.RemoveAt(_f.GridSection1.CurrentCell.RowIndex);
+                                _f.RemoveRow(_f.GridSection1, _f.GridSection1.CurrentCell.RowIndex);
                         }
                         catch (InvalidOperationException ex)
                         {
@@ -106,7 +106,7 @@ namespace ERespondent.FRM
                         try
                         {
                             if (row.Cells[1].Value.ToString().Equals("1")) // Код мероприятия равен 1
-                                _f.GridSection2.Rows.RemoveAt(_f.GridSection2.CurrentCell.RowIndex);
+                                _f.RemoveRow(_f.GridSection2, _f.GridSection2.CurrentCell.RowIndex);
                         }
                         catch (InvalidOperationException ex)
                         {

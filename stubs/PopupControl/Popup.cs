@@ -39,6 +39,13 @@ namespace PopupControl
             base.OnOpened(e);
         }
 
+        /// <summary>The hosted control goes first, while this popup is still its Parent.</summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) _content.Dispose();
+            base.Dispose(disposing);
+        }
+
         /// <summary>Resizing messages are not taken over here, so the hosted control handles all.</summary>
         public bool ProcessResizing(ref Message m)
         {

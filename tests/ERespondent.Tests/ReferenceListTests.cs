@@ -39,7 +39,7 @@ namespace ERespondent.Tests
         }
 
         [Fact]
-        public void OkpoWindowAddsEditsDeletesAndSaves()
+        public void OkpoWindowAddsDeletesUnsavedEntriesEditsAndSaves()
         {
             TestDb.Fresh();
             var window = new OkpoList();
@@ -47,10 +47,10 @@ namespace ERespondent.Tests
             Assert.Null(window.Apply(null, "200", "Вторая"));
             Assert.Null(window.Apply(null, "300", "Третья"));
             Assert.Equal("Запись с таким кодом ОКПО уже существует.", window.Apply(null, "100", "Дубль"));
+            window.Delete(window.gridOkpo.Rows.Cast<DataGridViewRow>().Select(r => (Entity.OKPO)r.DataBoundItem).Single(o => o.CodeOKPO == 300));
             window.SaveOrganizations();
             window = new OkpoList();
             Assert.Null(window.Apply(new DbAccess().GetAllOKPO().Single(o => o.CodeOKPO == 200), "250", "Вторая, новое имя"));
-            window.Delete(window.gridOkpo.Rows.Cast<DataGridViewRow>().Select(r => (Entity.OKPO)r.DataBoundItem).Single(o => o.CodeOKPO == 300));
             window.SaveOrganizations();
 
             var saved = new DbAccess().GetAllOKPO().OrderBy(o => o.CodeOKPO).Select(o => o.CodeOKPO + " " + o.NameOrganization);

@@ -78,8 +78,18 @@ namespace ERespondent.Tests
             Assert.Equal(new DateTime(2019, 12, 31), t3.MaxDate);
         }
 
+        private static bool[] Locks(DataGridView grid)
+        {
+            return grid.Rows.Cast<DataGridViewRow>().Select(r => r.ReadOnly).ToArray();
+        }
+
+        private static void Click(ReportPanel panel, string button)
+        {
+            ((Button)panel.Controls.Find(button, true).Single()).PerformClick();
+        }
+
         [Fact]
-        public void CodeAndTotalRowsAreLockedAndDeletingTheTotalOnlyClearsItsCheckbox()
+        public void CodeAndTotalRowsStayLockedAfterDeletesAndSaves()
         {
             var db = TestDb.Fresh();
             Entity.Version created;
@@ -92,14 +102,68 @@ namespace ERespondent.Tests
             var panel = ReportPanel.Open(created.VersionId);
             panel.Show();
             var grid = (DataGridView)panel.Controls.Find("Section1_gridTable3", true).Single();
-            Assert.Equal(new[] { true, false, true }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.ReadOnly).ToArray());
+            Assert.Equal(new[] { true, false, true }, Locks(grid));
             Assert.True(panel.checkBoxTable3.Checked);
 
             grid.CurrentCell = grid[1, 2];
             DeleteRow.DeleteSection1(panel, grid);
             Assert.False(panel.checkBoxTable3.Checked);
             Assert.Equal(3, grid.Rows.Count);
+
+            panel.ActiveControl = grid;
+            grid.CurrentCell = grid[1, 1];
+            Click(panel, "buttonDeleteRow");
+            Assert.Equal(new[] { true, true }, Locks(grid));
+            Click(panel, "buttonAddRow");
+            panel.SaveReport();
+            Assert.Equal(new[] { true, true }, Locks(grid));
             panel.Hide();
+        }
+
+        /// <summary>Picks the code in PopupForm as a double-click on its row does.</summary>
+        private static void Pick(ReportPanel panel, int section, int code)
+        {
+            var popup = new PopupForm(panel, section);
+            popup.Show();
+            var list = (DataGridView)popup.Controls.Find("dataGridViewDestination", true).Single();
+            list.CurrentCell = list.Rows.Cast<DataGridViewRow>().Single(r => Equals(r.Cells[1].Value, code)).Cells[1];
+            typeof(PopupForm).GetMethod("dataGridViewDestination_CellMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(popup, new object[] { list, null });
+        }
+
+        [Fact]
+        public void PickingDirectionOneTakesTheRowOutOfTheReport()
+        {
+            var db = TestDb.Fresh();
+            Entity.Version created;
+            AddRow(NewReport(db, out created)[0], "Котел");
+            db.Context.DestinationSaves.Add(new DestinationSave { CodeDirection = 1, DestinationsSave = "Строка исключается" });
+            db.Save();
+            var panel = ReportPanel.Open(created.VersionId);
+            panel.Show();
+
+            panel.GridSection1.CurrentCell = panel.GridSection1[0, 0];
+            Pick(panel, 1, 1);
+            panel.SaveReport();
+            panel.Hide();
+            Assert.Empty(new DbAccess().GetAllReport().Single().Versions.Single().Section1_TER);
+        }
+
+        [Fact]
+        public void ClosingWithAnOpenEditAsksToSaveAndYesStoresTheValue()
+        {
+            var db = TestDb.Fresh();
+            Entity.Version created;
+            AddRow(NewReport(db, out created)[0], "Котел");
+            db.Save();
+            var panel = ReportPanel.Open(created.VersionId);
+            panel.Show();
+
+            panel.GridSection1.CurrentCell = panel.GridSection1[5, 0];
+            panel.GridSection1.BeginEdit(true);
+            panel.GridSection1.EditingControl.Text = "7";
+            Assert.True(TestDb.Answering("Закрытие отчета", DialogResult.Yes, panel.Close));
+            Assert.Equal(7m, new DbAccess().GetAllReport().Single().Versions.Single().Section1_TER.Single().VolumeIntro);
         }
 
         [Fact]
