@@ -40,12 +40,6 @@ namespace ERespondent
             { "NatBudgetFinance", "Респ. бюджет (фин.)" }, { "InvestmentFunds", "Инновационные фонды" }, { "NationalBudget", "Республиканский бюджет" },
             { "LocalBudget", "Местный бюджет" }, { "Organization", "Собственные средства" }, { "Credit", "Кредиты" }, { "Other", "Прочие" }
         };
-        private static readonly string[] TableTitles =
-        {
-            "Таблица 1. Мероприятия, внедренные в отчетном периоде",
-            "Таблица 2. Мероприятия, внедренные сверх плана",
-            "Таблица 3. Итоговые показатели"
-        };
 
         private readonly DbAccess _db;
         private readonly Version _version;
@@ -76,10 +70,6 @@ namespace ERespondent
 
         /// <summary>The section 2 grid the user works in.</summary>
         internal DataGridView GridSection2 { get; private set; }
-
-        internal DbAccess Db { get { return _db; } }
-
-        internal Version Version { get { return _version; } }
 
         /// <summary>Новый отчет.</summary>
         public static ReportPanel Create(string okpo, string nameOrganization, string year, string quarter)
@@ -494,7 +484,7 @@ namespace ERespondent
             {
                 var checkBox = new CheckBox { Text = "Итого", AutoCheck = false, AutoSize = true, Dock = DockStyle.Right };
                 var header = new Panel { Dock = DockStyle.Fill, Height = 24 };
-                header.Controls.Add(new Label { Text = TableTitles[table], AutoSize = true, Dock = DockStyle.Left });
+                header.Controls.Add(new Label { Text = "Таблица " + (table + 1), AutoSize = true, Dock = DockStyle.Left });
                 header.Controls.Add(checkBox);
                 layout.RowStyles.Add(new RowStyle(SizeType.Absolute, 26));
                 layout.RowStyles.Add(new RowStyle(SizeType.Percent, 33.3F));

@@ -34,11 +34,6 @@ namespace ERespondent.FRM
             _db.Save();
         }
 
-        private DestinationSave Current
-        {
-            get { return dataGridViewDirections.CurrentRow == null ? null : dataGridViewDirections.CurrentRow.DataBoundItem as DestinationSave; }
-        }
-
         private void InitializeComponent()
         {
             dataGridViewDirections = MainForm.CreateGrid("dataGridViewDirections");
@@ -50,13 +45,6 @@ namespace ERespondent.FRM
                 new DataGridViewTextBoxColumn { DataPropertyName = "Unit", HeaderText = "Единица измерения" });
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 34, FlowDirection = FlowDirection.RightToLeft };
             MainForm.AddButton(buttons, "Сохранить", (sender, e) => SaveDirections());
-            MainForm.AddButton(buttons, "Удалить", (sender, e) =>
-            {
-                var direction = Current;
-                if (direction == null) return;
-                _db.Context.DestinationSaves.Remove(direction);
-                _directions.Remove(direction);
-            });
             MainForm.AddButton(buttons, "Изменить", (sender, e) =>
             {
                 if (dataGridViewDirections.CurrentRow != null)

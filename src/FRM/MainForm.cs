@@ -32,8 +32,6 @@ namespace ERespondent.FRM
             InitializeComponent();
         }
 
-        internal DbAccess Db { get { return _db; } }
-
         internal Report CurrentReport
         {
             get { return gridReports.CurrentRow == null ? null : gridReports.CurrentRow.DataBoundItem as Report; }

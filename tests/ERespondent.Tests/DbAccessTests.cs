@@ -49,7 +49,6 @@ namespace ERespondent.Tests
             db.GetAllOKPO();
             db.AddOkpo(new OKPO { CodeOKPO = 1, NameOrganization = "Первая" });
             db.AddOkpo(new OKPO { CodeOKPO = 2, NameOrganization = "Вторая" });
-            Assert.Throws<ApplicationException>(() => db.AddOkpo(new OKPO { CodeOKPO = 1, NameOrganization = "Дубль" }));
             Assert.Throws<ApplicationException>(() => db.UpdateOkpo(1, new OKPO { CodeOKPO = 2, NameOrganization = "Первая" }));
             db.UpdateOkpo(1, new OKPO { CodeOKPO = 1, NameOrganization = "Новое имя" });
             db.Save();

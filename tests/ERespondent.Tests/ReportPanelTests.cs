@@ -16,8 +16,13 @@ namespace ERespondent.Tests
     {
         private static BindingList<Section1_TER>[] NewReport(DbAccess db, out Entity.Version version)
         {
-            BindingList<Section1_TER>[] s1;
             BindingList<Section2_MVT>[] s2;
+            return NewReport(db, out version, out s2);
+        }
+
+        private static BindingList<Section1_TER>[] NewReport(DbAccess db, out Entity.Version version, out BindingList<Section2_MVT>[] s2)
+        {
+            BindingList<Section1_TER>[] s1;
             Section3_Plan plan;
             Section3_Task task;
             Comment comment;
@@ -129,6 +134,41 @@ namespace ERespondent.Tests
             list.CurrentCell = list.Rows.Cast<DataGridViewRow>().Single(r => Equals(r.Cells[1].Value, code)).Cells[1];
             typeof(PopupForm).GetMethod("dataGridViewDestination_CellMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(popup, new object[] { list, null });
+        }
+
+        [Fact]
+        public void PickersWriteTheDirectionTheFuelAndTheDate()
+        {
+            var db = TestDb.Fresh();
+            Entity.Version created;
+            BindingList<Section2_MVT>[] s2;
+            AddRow(NewReport(db, out created, out s2)[0], "Котел");
+            s2[0].AddNew();
+            s2[0].EndNew(0);
+            db.Save();
+            var panel = ReportPanel.Open(created.VersionId);
+            panel.Show();
+
+            panel.GridSection1.CurrentCell = panel.GridSection1[0, 0];
+            Pick(panel, 1, 1400);
+            panel.GridSection2.CurrentCell = panel.GridSection2[7, 0];
+            Pick(panel, 3, 400);
+            panel.GridSection1.CurrentCell = panel.GridSection1[3, 0];
+            var calendar = new GridCalendarControl(panel, 1, "T1", 2020, 3);
+            using (var popup = new PopupControl.Popup(calendar))
+            {
+                popup.Show(panel.GridSection1, 0, 0);
+                var month = (MonthCalendar)typeof(GridCalendarControl).GetField("calendar", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(calendar);
+                month.SetDate(new DateTime(2020, 6, 10));
+                typeof(GridCalendarControl).GetMethod("calendar_DateSelected", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(calendar, new object[] { month, new DateRangeEventArgs(month.SelectionStart, month.SelectionEnd) });
+            }
+
+            var row = (Section1_TER)panel.GridSection1.Rows[0].DataBoundItem;
+            Assert.Equal(1400, row.KodNapr);
+            Assert.Equal(new DateTime(2020, 6, 10), row.DateIntro);
+            Assert.Equal(400, ((Section2_MVT)panel.GridSection2.Rows[0].DataBoundItem).KodFuelAfter);
+            panel.Hide();
         }
 
         [Fact]

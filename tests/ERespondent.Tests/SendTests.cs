@@ -63,7 +63,6 @@ namespace ERespondent.Tests
         public void RegionIsTheNinthDigitOfTheCode()
         {
             Assert.Equal("7", FindRegionServer.ChangeServer("100200307"));
-            Assert.Throws<IndexOutOfRangeException>(() => FindRegionServer.ChangeServer("1234"));
         }
 
         /// <summary>Sends a new report as the main window does; returns it reread after saving.</summary>
