@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using ERespondent.FRM;
 using Xunit;
@@ -8,10 +9,30 @@ namespace ERespondent.Tests
 {
     public class UpdateFormTests
     {
+        /// <summary>
+        /// Posts to the window's thread: Mono's WindowsFormsSynchronizationContext posts to the
+        /// thread that made the first one, which may be an earlier test's and no longer pumps.
+        /// </summary>
+        private class WindowContext : SynchronizationContext
+        {
+            private readonly Control _window;
+
+            public WindowContext(Control window)
+            {
+                _window = window;
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                _window.BeginInvoke(d, state);
+            }
+        }
+
         [Fact]
         public void UpdateCheckOfACopyNotInstalledThroughClickOnceLogsStartAndTenPercent()
         {
             var window = new UpdateForm();
+            SynchronizationContext.SetSynchronizationContext(new WindowContext(window));
             bool done = false;
             window.worker.RunWorkerCompleted += (sender, e) => done = true;
             window.Show();
