@@ -120,6 +120,7 @@ namespace ERespondent.Tests
             Click(panel, "buttonDeleteRow");
             Assert.Equal(new[] { true, true }, Locks(grid));
             Click(panel, "buttonAddRow");
+            Assert.Equal(2, grid.Rows.Count);
             panel.SaveReport();
             Assert.Equal(new[] { true, true }, Locks(grid));
             panel.Hide();
