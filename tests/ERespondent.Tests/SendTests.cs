@@ -28,7 +28,7 @@ namespace ERespondent.Tests
             version.Section1_TER.Add(new Section1_TER { PRZ1 = 3, PRZ2 = 1, RowIndex = 2, NameMeropr = "Топливо" });
             version.Section1_TER.Add(new Section1_TER { PRZ1 = 3, PRZ3 = 1, RowIndex = 0, NameMeropr = "Всего по разделу 1", AllCost = 3.5m });
             version.Section2_MVT.Add(new Section2_MVT { PRZ1 = 2, KodFuelBefore = 100, KodFuelAfter = 400, UsingMVT = 4.567m });
-            version.Section3_Plan.Add(new Section3_Plan { Plan1 = 10.6m, Plan2 = 10.555m, Complete1 = 90.5f });
+            version.Section3_Plan.Add(new Section3_Plan { Plan1 = 10.6m, Fact1 = 9.45m, Plan2 = 10.555m, Complete1 = 90.5f });
             version.Section3_Task.Add(new Section3_Task { YearTask = 500 });
             version.Comments.Add(new Comment { FIO = "Иванов", NumbetPhone = "123" });
 
@@ -53,7 +53,8 @@ namespace ERespondent.Tests
             Assert.Equal("4.57", (string)s2.Attribute("I208"));
             var s3 = root.Element("REPORT").Element("ROW_DATA").Element("RD_S3").Element("row");
             Assert.Equal("1", (string)s3.Attribute("NR"));
-            Assert.Equal("11", (string)s3.Attribute("I301"));
+            Assert.Equal("10.6", (string)s3.Attribute("I301"));
+            Assert.Equal("9.45", (string)s3.Attribute("I311"));
             Assert.Equal("10.56", (string)s3.Attribute("I302"));
             Assert.Equal("500", (string)s3.Attribute("I305"));
             Assert.Equal("0", (string)s3.Attribute("I316"));

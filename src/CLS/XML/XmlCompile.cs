@@ -153,8 +153,8 @@ namespace ERespondent.CLS.XML
             // the percent, so quarter 2 writes I302, I312 and I322.
             s3.Add(new XElement("row",
                 new XAttribute("NR", 1),
-                new XAttribute("I" + (int)IdColS3.Plan1, Math.Round(plan.Plan1 ?? 0, 0)),
-                new XAttribute("I" + (int)IdColS3.Fact1, Math.Round(plan.Fact1 ?? 0, 0)),
+                new XAttribute("I" + (int)IdColS3.Plan1, Math.Round(plan.Plan1 ?? 0, 2)),
+                new XAttribute("I" + (int)IdColS3.Fact1, Math.Round(plan.Fact1 ?? 0, 2)),
                 new XAttribute("I" + (int)IdColS3.Percent1, Math.Round(plan.Complete1 ?? 0, 2)),
                 new XAttribute("I" + (int)IdColS3.Plan2, Math.Round(plan.Plan2 ?? 0, 2)),
                 new XAttribute("I" + (int)IdColS3.Fact2, Math.Round(plan.Fact2 ?? 0, 2)),
