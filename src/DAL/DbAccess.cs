@@ -459,6 +459,7 @@ namespace ERespondent.DAL
             // FirstOrDefault gives null for an unknown id, and the next line then throws a
             // NullReferenceException, so idVersion has to exist.
             _newVersion = _context.Versions.Local.FirstOrDefault(o => o.VersionId == idVersion);
+            _newReport = null;
             #endregion
 
             #region s1(prz1, prz2, prz3), s2(prz1, prz2, prz3)
@@ -682,13 +683,13 @@ namespace ERespondent.DAL
                 _newVersion.DateLastEdit = DateTime.Now;
             }
             _context.SaveChanges();          
+            _newReport = null;
         }
 
         public void CancelChanges()
         {
-            // This only undoes a report made with CreateReport; once _newReport is set, it stays
-            // set, so a later cancel removes that report again. Other pending edits stay in the
-            // context.
+            // This only undoes a report made with CreateReport and not yet saved; Save and
+            // OpenReport clear _newReport. Other pending edits stay in the context.
             if (_newVersion != null && _newReport != null)
             {
                 _context.Versions.Remove(_newVersion);

@@ -89,6 +89,19 @@ namespace ERespondent.Tests
             Assert.False(db.HasChanges());
             db.Save();
             Assert.Empty(new DbAccess().GetAllReport());
+
+            // A cancel after a save and the opening of another version leaves both reports.
+            var opened = Create(db, "400500600", out s1);
+            Create(db, "100200300", out s1);
+            db.Save();
+            BindingList<Section2_MVT>[] s2;
+            Section3_Plan plan;
+            Section3_Task task;
+            Comment comment;
+            db.OpenReport(opened.VersionId, out s1, out s2, out plan, out task, out comment);
+            db.CancelChanges();
+            db.Save();
+            Assert.Equal(2, new DbAccess().GetAllReport().Count(r => r.Versions.Count == 1));
         }
     }
 }
