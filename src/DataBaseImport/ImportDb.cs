@@ -31,13 +31,15 @@ namespace ERespondent.DataBaseImport
             //Проверяется подключение к БД сервера. Если оно доступно работаем с нео, если нет пробуем подключиться к локальной БД.
             if (OpenConnection(connectionServer))
             {
-                // The connection opened here is passed on and never closed by this class.
+                // The connection opened here is passed on and closed when the import ends.
                 Processing(connectionServer);
             }
             else if (OpenConnection(connectionLocal))
             {
                 Processing(connectionLocal);
             }
+            connectionServer.Dispose();
+            connectionLocal.Dispose();
         
         }
 
@@ -52,8 +54,7 @@ namespace ERespondent.DataBaseImport
                 DbAccess db = new DbAccess();
                 SqlDataAdapter adapterListReportId = new SqlDataAdapter("select ReportId from Reports", connection);
                 // The left join yields a row with a DBNull VersionId for reports that have no
-                // versions. Convert.ToInt32 turns that into 0, so such a report gets a version id
-                // of 0 in the list.
+                // versions; such a row adds nothing to the list.
                 SqlDataAdapter adapterListVersions = new SqlDataAdapter("select R.ReportId, V.VersionId from Reports R " +
                                                                         "left join Version V ON R.ReportId=V.ReportId", connection);
 
@@ -74,7 +75,7 @@ namespace ERespondent.DataBaseImport
                     {
                         // Every report scans the full report-to-version table, so this loop grows
                         // with reports times rows.
-                        if (id == Convert.ToInt32(idVersions.ItemArray[0]))
+                        if (id == Convert.ToInt32(idVersions.ItemArray[0]) && idVersions[1] != DBNull.Value)
                         {
                             versionsId.Add(Convert.ToInt32(idVersions.ItemArray[1]));
                         }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using ERespondent.DAL;
 using ERespondent.DataBaseImport;
 using Mono.Data.Sqlite;
@@ -13,7 +14,8 @@ namespace ERespondent.Tests
         /// <summary>
         /// An old database made with the program's schema: a 2016 Q2 report with two versions
         /// (rows in sections 1 and 2, one row with all PRZ 0, section 3, a ticket, a comment), a
-        /// 2016 Q3 report and two OKPO rows. Fuel codes are TypeFuelEnergy keys (1 = 100, 4 = 400).
+        /// 2016 Q3 report, a 2016 Q4 report with no versions and two OKPO rows. Fuel codes are
+        /// TypeFuelEnergy keys (1 = 100, 4 = 400).
         /// </summary>
         private static string OldDatabase()
         {
@@ -25,6 +27,7 @@ namespace ERespondent.Tests
                 command.CommandText = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DAL", "Schema.sql")) + @"
                     INSERT INTO Reports VALUES (1, 100200307, 'Old', 2016, 2, 1, '2016-07-10 10:00:00', 'Отправлен');
                     INSERT INTO Reports VALUES (2, 100200307, 'Old', 2016, 3, 1, '2016-10-10 10:00:00', 'Формирование');
+                    INSERT INTO Reports VALUES (3, 100200307, 'Old', 2016, 4, 1, '2017-01-10 10:00:00', 'Формирование');
                     INSERT INTO Version VALUES (1, 1, '2016-07-01 09:00:00', '2016-07-05 09:00:00', 'Отправлен', 'Пройден', '2016-07-06 12:00:00');
                     INSERT INTO Version VALUES (2, 1, '2016-07-08 09:00:00', '2016-07-09 09:00:00', 'Формирование', 'Не пройден', NULL);
                     INSERT INTO Version VALUES (3, 2, '2016-10-01 09:00:00', '2016-10-02 09:00:00', 'Формирование', 'Не пройден', NULL);
@@ -51,7 +54,7 @@ namespace ERespondent.Tests
             try
             {
                 TestDb.Fresh();
-                new ImportDb().StartImport();
+                Assert.False(TestDb.Answering("Ошибка", DialogResult.OK, new ImportDb().StartImport));
             }
             finally
             {
