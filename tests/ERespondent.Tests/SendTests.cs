@@ -142,7 +142,7 @@ namespace ERespondent.Tests
             var ticket = version.Tickets.Single();
             Assert.False(ticket.FinalResultAsBoolean);
             Assert.StartsWith("Не удалось подключиться к сервису.", ticket.DetalizationValue);
-            Assert.NotNull(version.Agree);
+            Assert.Null(version.Agree);
         }
     }
 }

@@ -263,11 +263,14 @@ namespace ERespondent.CLS.Send
                 {
                     _objAvCrypt.Logout();
                 }
-                // Close on a faulted channel throws, so it is skipped; a faulted client is not
-                // aborted.
+                // Close on a faulted channel throws, so a faulted client is aborted instead.
                 if (!client.State.ToString().Equals("Faulted"))
                 {
                     client.Close();
+                }
+                else
+                {
+                    client.Abort();
                 }
                 
             }
@@ -326,9 +329,12 @@ namespace ERespondent.CLS.Send
                     ticketBanned.FinalResultAsBoolean = _ticketT.FinalResultAsBoolean;
                 }
 
-                // The receipt date is stored as the agreement date even for failed sends, and
-                // nothing here saves it to the database.
-                _version.Agree = _ticketT.ReceiveDate;
+                // Only a positive receipt gives the agreement date; nothing here saves it to the
+                // database.
+                if (_ticketT.FinalResultAsBoolean)
+                {
+                    _version.Agree = _ticketT.ReceiveDate;
+                }
 
                 // The event is raised with this object as its argument, so handlers can read
                 // Ticket.
