@@ -30,15 +30,17 @@ namespace ERespondent.FRM
             buttonImport.Enabled = false;
             try
             {
-                OpenFileDialog file = new OpenFileDialog();
-                file.Filter = "Xml документ (*.xml)|*.xml";
-
-                if (DialogResult.OK == file.ShowDialog() && file.FileName.Length > 0)
+                using (OpenFileDialog file = new OpenFileDialog())
                 {
-                    buttonImport.Enabled = true;
-                    // The file is not read here; the note only means a file was selected.
-                    labelStatusLoad.Visible = true;
-                    textBoxFilePath.Text = file.FileName;
+                    file.Filter = "Xml документ (*.xml)|*.xml";
+
+                    if (DialogResult.OK == file.ShowDialog() && file.FileName.Length > 0)
+                    {
+                        buttonImport.Enabled = true;
+                        // The file is not read here; the note only means a file was selected.
+                        labelStatusLoad.Visible = true;
+                        textBoxFilePath.Text = file.FileName;
+                    }
                 }
             }
             catch (System.Xml.XmlException)
