@@ -72,17 +72,17 @@ namespace ERespondent.CLS
         {
             foreach (DataGridViewRow row in grid.Rows)
             {
-                Section1_TER section1TerTmp = row.DataBoundItem as Section1_TER;
+                Section1_TER section1Row = row.DataBoundItem as Section1_TER;
 
-                if (section1TerTmp != null)
+                if (section1Row != null)
                 {
 
                     //звичайний титульний, повністю забарвлюється в сірий
-                    if (section1TerTmp.PRZ1 == 1 || section1TerTmp.PRZ1 == 2)
+                    if (section1Row.PRZ1 == 1 || section1Row.PRZ1 == 2)
                     {
                         // With PRZ1 of 1 or 2 only PRZ2 is checked, so a total flag on such a row
                         // is ignored.
-                        if (section1TerTmp.PRZ2 == 1)
+                        if (section1Row.PRZ2 == 1)
                         {
                             StyleRowAllSection1(row);
                             // Once any locked row is found the grid stops offering a new row, and
@@ -94,14 +94,14 @@ namespace ERespondent.CLS
                     else
                     {
                         //буква і ПЕ розфарбовуємо сірим
-                        if (section1TerTmp.PRZ2== 1)
+                        if (section1Row.PRZ2== 1)
                         {
                             StyleRowAllSection1(row);
                             grid.AllowUserToAddRows = false;
                         }
 
                         //загальна сума
-                        if (section1TerTmp.PRZ3== 1)
+                        if (section1Row.PRZ3== 1)
                         {
                             // A row with both PRZ2 and PRZ3 set gets the code style first and then
                             // the total style, so the total look wins.
@@ -173,19 +173,19 @@ namespace ERespondent.CLS
         {
             foreach (DataGridViewRow row in grid.Rows)
             {
-                Section2_MVT section2TerTmp = row.DataBoundItem as Section2_MVT;
+                Section2_MVT section2Row = row.DataBoundItem as Section2_MVT;
 
-                if (section2TerTmp != null)
+                if (section2Row != null)
                 {
                     //буква і ПЕ розфарбовуємо сірим
-                    if (section2TerTmp.PRZ2 == 1)
+                    if (section2Row.PRZ2 == 1)
                     {
                         StyleRowAllSection2(row);
                         grid.AllowUserToAddRows = false;
                     }
 
                     //загальна сума
-                    if (section2TerTmp.PRZ3 == 1)
+                    if (section2Row.PRZ3 == 1)
                     {
                         StyleRowAllTotalSection2(row);
                         grid.AllowUserToAddRows = false;
@@ -208,29 +208,29 @@ namespace ERespondent.CLS
                 var regPoint = new Regex(@"\d+\.?\d+");
                 var regComma = new Regex(@"\d+\,?\d+");
 
-                Regex regTmp1;
-                string regTmp2;
+                Regex selectedRegex;
+                string replacingSymbol;
 
                 if (Program.SEPARATOR_CULTURE.Equals(","))
                 {
-                    regTmp1 = regPoint;
-                    regTmp2 = ".";
+                    selectedRegex = regPoint;
+                    replacingSymbol = ".";
 
                 }
                 else
                 {
-                    regTmp1 = regComma;
-                    regTmp2 = ",";
+                    selectedRegex = regComma;
+                    replacingSymbol = ",";
 
                 }
 
                 // Throws if there is no current cell or its value is null; the catch below
                 // rethrows the message as ApplicationException and drops the original stack trace.
-                if (regTmp1.IsMatch(grid.CurrentCell.Value.ToString()))
+                if (selectedRegex.IsMatch(grid.CurrentCell.Value.ToString()))
                 {
                     // Replace changes every occurrence in the string, not only the part the
                     // pattern matched.
-                    grid.CurrentCell.Value = grid.CurrentCell.Value.ToString().Replace(regTmp2, Program.SEPARATOR_CULTURE);
+                    grid.CurrentCell.Value = grid.CurrentCell.Value.ToString().Replace(replacingSymbol, Program.SEPARATOR_CULTURE);
                 }
             }
             catch (Exception ex)
