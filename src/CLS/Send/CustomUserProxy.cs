@@ -88,9 +88,9 @@ namespace ERespondent.CLS.Send
         {
             // Mode 0 clears the global proxy, mode 1 wraps the current global proxy and mode 2
             // uses the host and port from settings. Other values change nothing.
-            if (ERespondent.Properties.Settings.Default.ProxyMode != 0)
+            if (Settings.Default.ProxyMode != 0)
             {
-                switch (ERespondent.Properties.Settings.Default.ProxyMode)
+                switch (Settings.Default.ProxyMode)
                 {
                     case 1:{
                         IWebProxy proxy = GlobalProxySelection.Select;
@@ -103,13 +103,13 @@ namespace ERespondent.CLS.Send
                         // constructor is kept.
                         if (_webProxy != null)
                         {
-                            if(ERespondent.Properties.Settings.Default.ProxyAutorization)
+                            if(Settings.Default.ProxyAutorization)
                             {
                                 _webProxy.UseDefaultCredentials = false;
                                 SetCredentials(new NetworkCredential(Login, Password));
                             }
                         }
-                        GlobalProxySelection.Select = (IWebProxy)this;
+                        GlobalProxySelection.Select = this;
                     break;
                     }
                     case 2:
@@ -117,11 +117,11 @@ namespace ERespondent.CLS.Send
                         // throw.
                         _webProxy = new WebProxy(Host, Convert.ToInt32(Port));
                         _webProxy.UseDefaultCredentials = false;
-                        if (ERespondent.Properties.Settings.Default.ProxyAutorization)
+                        if (Settings.Default.ProxyAutorization)
                         {
                             SetCredentials(new NetworkCredential(Login, Password));
                         }
-                        GlobalProxySelection.Select = (IWebProxy)this;
+                        GlobalProxySelection.Select = this;
                         break;
                 }
             }

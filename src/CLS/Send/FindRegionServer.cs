@@ -10,10 +10,8 @@ namespace ERespondent.CLS.Send
         /// </summary>
         public static string ChangeServer(string codeOrganization)
         {
-            char[] codeOkpo = codeOrganization.ToCharArray();
             //Далее определяем регион
-            string region = Convert.ToString(codeOkpo[8]);
-            return region;
+            return Convert.ToString(codeOrganization[8]);
         }
     }
 }
