@@ -24,8 +24,8 @@ namespace ERespondent.CLS.Send
         private EndpointAddress endPoint;
         private Version _version;
         private Service.Message _message;
-        private Service.Ticket _ticketT;
-        private AvCryptMail _objAvCrypt;
+        private Service.Ticket _ticket;
+        private AvCryptMail _avCrypt;
 
         public event EventHandler CompileTicket;
 
@@ -34,16 +34,16 @@ namespace ERespondent.CLS.Send
         {
             get
             {
-                return _ticketT;
+                return _ticket;
             }
         }
 
         protected virtual void OnCompileTicket(EventArgs e)
         {
-            EventHandler temp = CompileTicket;
-            if (temp != null)
+            EventHandler handler = CompileTicket;
+            if (handler != null)
             {
-                temp(this, e);
+                handler(this, e);
             }
         }
 
@@ -63,7 +63,7 @@ namespace ERespondent.CLS.Send
         /// would run each handler twice. The XML is built on the calling thread and is signed later
         /// on the worker.
         /// </summary>
-        public void Send(Version version, AvCryptMail obj)
+        public void Send(Version version, AvCryptMail avCrypt)
         {
             _version = version;
             _message = new Service.Message();
@@ -76,7 +76,7 @@ namespace ERespondent.CLS.Send
             // A fixed format version is sent with every message.
             _message.Version = new System.Version(2, 0, 1, 1);
             _message.XmlData = BuildReport(version);
-            _objAvCrypt = obj;
+            _avCrypt = avCrypt;
             InitializeBackgroundWorker();
             _backgroundWorkerSend.RunWorkerAsync(this);
         }
@@ -94,29 +94,26 @@ namespace ERespondent.CLS.Send
         /// receipt with FinalResultAsBoolean false and the error text, so the caller always gets a
         /// receipt.
         /// </summary>
-        private Service.Ticket Send_message()
+        private Service.Ticket SendMessage()
         {
-            // This binding is never used; the client takes its binding from the named
-            // configuration.
-            WSHttpBinding binding = new WSHttpBinding();
             ServiceReceiveClient client = new ServiceReceiveClient("wsBind_IServiceReceive", endPoint);
-            Service.Ticket temp = null;
+            Service.Ticket ticket = null;
 
             try
             {
                 // Signing happens before sending, so a signing error stops the report being sent.
-                _objAvCrypt.Login();
-                _message.XmlData = _objAvCrypt.Sign(_message.XmlData);
+                _avCrypt.Login();
+                _message.XmlData = _avCrypt.Sign(_message.XmlData);
                 // Logout is called again in finally, so it also runs when Login or Sign fails.
-                _objAvCrypt.Logout();
-                temp = client.Send(_message);
+                _avCrypt.Logout();
+                ticket = client.Send(_message);
             }
             catch (TimeoutException)
             {
                 string textError = @"Тайм-аут запроса во время ожидания ответа. Возможно, сервер временно перегружен или недоступен.";
                 MessageBox.Show(textError, @"Ошибка передачи", MessageBoxButtons.OK, MessageBoxIcon.Stop);
                 // IdReport was never set on the message, so it holds its default value here.
-                temp = new Service.Ticket
+                ticket = new Service.Ticket
                 {
                     IdReport = _message.IdReport,
                     IdVersion = _message.IdVersion,
@@ -134,7 +131,7 @@ namespace ERespondent.CLS.Send
             {
                 string textError = "Не удалось подключиться к сервису. Удаленный сервер отверг подключение или недоступен.";
                 MessageBox.Show(textError, @"Ошибка передачи", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                temp = new Service.Ticket
+                ticket = new Service.Ticket
                 {
                     IdReport = _message.IdReport,
                     IdVersion = _message.IdVersion,
@@ -152,7 +149,7 @@ namespace ERespondent.CLS.Send
             {
                 string textError = "Удаленный сервер недоступен или коммуникационный объект нельзя использовать для связи, так как он поврежден.";
                 MessageBox.Show(textError, @"Ошибка передачи", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                temp = new Service.Ticket
+                ticket = new Service.Ticket
                 {
                     IdReport = _message.IdReport,
                     IdVersion = _message.IdVersion,
@@ -170,7 +167,7 @@ namespace ERespondent.CLS.Send
             {
                 string textError = @"Сервер перегружен и не может обработать запрос. Повторите попытку позже.";
                 MessageBox.Show(textError, @"Ошибка передачи", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                temp = new Service.Ticket
+                ticket = new Service.Ticket
                 {
                     IdReport = _message.IdReport,
                     IdVersion = _message.IdVersion,
@@ -188,7 +185,7 @@ namespace ERespondent.CLS.Send
             {
                 string textError = @"Ошибка связи или несовпадение протоколов передачи данных. Проверьте настройки прокси. (" + p.Message + ")";
                 MessageBox.Show(textError, @"Ошибка передачи", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                temp = new Service.Ticket
+                ticket = new Service.Ticket
                 {
                     IdReport = _message.IdReport,
                     IdVersion = _message.IdVersion,
@@ -206,7 +203,7 @@ namespace ERespondent.CLS.Send
             {
                 string textError = "Ошибка при получении ответа. Это может быть вызвано тем, что запрос прерван сервером (возможно, из-за отключения или сбоя службы).";
                 MessageBox.Show(textError, @"Ошибка передачи", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                temp = new Service.Ticket
+                ticket = new Service.Ticket
                 {
                     IdReport = _message.IdReport,
                     IdVersion = _message.IdVersion,
@@ -225,7 +222,7 @@ namespace ERespondent.CLS.Send
                 string textError = "Ошибка при работе с электронной подписью. " + a.CmErrMessage;
                 string textErrorService = String.Format("Код ошибки: {0}; Сообщение: {1}", a.CmErrCode, a.CmErrMessage);
                 MessageBox.Show(textError, @"Ошибка передачи", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                temp = new Service.Ticket
+                ticket = new Service.Ticket
                 {
                     IdReport = _message.IdReport,
                     IdVersion = _message.IdVersion,
@@ -243,7 +240,7 @@ namespace ERespondent.CLS.Send
             {
                 string textError = String.Format("Критическая ошибка: [{0}]\n{1}", e.Message, e.StackTrace);
                 MessageBox.Show(textError, @"Ошибка передачи", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                temp = new Service.Ticket
+                ticket = new Service.Ticket
                 {
                     IdReport = _message.IdReport,
                     IdVersion = _message.IdVersion,
@@ -259,12 +256,12 @@ namespace ERespondent.CLS.Send
             }
             finally
             {
-                if (_objAvCrypt != null)
+                if (_avCrypt != null)
                 {
-                    _objAvCrypt.Logout();
+                    _avCrypt.Logout();
                 }
                 // Close on a faulted channel throws, so a faulted client is aborted instead.
-                if (!client.State.ToString().Equals("Faulted"))
+                if (client.State != CommunicationState.Faulted)
                 {
                     client.Close();
                 }
@@ -275,7 +272,7 @@ namespace ERespondent.CLS.Send
                 
             }
 
-            return temp;
+            return ticket;
             
         }
 
@@ -291,7 +288,7 @@ namespace ERespondent.CLS.Send
         private void BackgroundWorkerSend_DoWork(object sender, DoWorkEventArgs e)
         {
             SendReport send = (SendReport)e.Argument;
-            e.Result = send.Send_message();
+            e.Result = send.SendMessage();
         }
 
         /// <summary>
@@ -303,37 +300,37 @@ namespace ERespondent.CLS.Send
         {
             try
             {
-                _ticketT = (Service.Ticket)e.Result;
+                _ticket = (Service.Ticket)e.Result;
                 Entity.Ticket ticket = new Entity.Ticket();
                 ticket.Version = _version;
-                ticket.Okpo = _ticketT.Code;
-                ticket.Period = @"Год: " + _ticketT.Year + "; Квартал: " + _ticketT.Quarter ;
-                ticket.DateProcessing = _ticketT.ReceiveDate;
-                ticket.DetalizationValue = _ticketT.Detalization;
-                ticket.FinalResult = _ticketT.FinalResult;
-                ticket.FinalResultAsBoolean = _ticketT.FinalResultAsBoolean;
+                ticket.Okpo = _ticket.Code;
+                ticket.Period = @"Год: " + _ticket.Year + "; Квартал: " + _ticket.Quarter ;
+                ticket.DateProcessing = _ticket.ReceiveDate;
+                ticket.DetalizationValue = _ticket.Detalization;
+                ticket.FinalResult = _ticket.FinalResult;
+                ticket.FinalResultAsBoolean = _ticket.FinalResultAsBoolean;
                 // A version keeps at most one receipt: the first one is overwritten and no other
                 // is added. Only the overwrite writes the phase into Period.
-                Entity.Ticket ticketBanned = _version.Tickets.FirstOrDefault();
-                if (ticketBanned == null)
+                Entity.Ticket existingTicket = _version.Tickets.FirstOrDefault();
+                if (existingTicket == null)
                 {
                     _version.Tickets.Add(ticket);
                 }
                 else
                 {
-                    ticketBanned.Okpo = _ticketT.Code;
-                    ticketBanned.Period = @"Год: " + _ticketT.Year + "; Квартал: " + _ticketT.Quarter + "; Этап: " + _ticketT.Phase;
-                    ticketBanned.DateProcessing = _ticketT.ReceiveDate;
-                    ticketBanned.DetalizationValue = _ticketT.Detalization;
-                    ticketBanned.FinalResult = _ticketT.FinalResult;
-                    ticketBanned.FinalResultAsBoolean = _ticketT.FinalResultAsBoolean;
+                    existingTicket.Okpo = _ticket.Code;
+                    existingTicket.Period = @"Год: " + _ticket.Year + "; Квартал: " + _ticket.Quarter + "; Этап: " + _ticket.Phase;
+                    existingTicket.DateProcessing = _ticket.ReceiveDate;
+                    existingTicket.DetalizationValue = _ticket.Detalization;
+                    existingTicket.FinalResult = _ticket.FinalResult;
+                    existingTicket.FinalResultAsBoolean = _ticket.FinalResultAsBoolean;
                 }
 
                 // Only a positive receipt gives the agreement date; nothing here saves it to the
                 // database.
-                if (_ticketT.FinalResultAsBoolean)
+                if (_ticket.FinalResultAsBoolean)
                 {
-                    _version.Agree = _ticketT.ReceiveDate;
+                    _version.Agree = _ticket.ReceiveDate;
                 }
 
                 // The event is raised with this object as its argument, so handlers can read
