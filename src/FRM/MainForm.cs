@@ -209,7 +209,7 @@ namespace ERespondent.FRM
             var ticket = version == null ? null : version.Tickets.FirstOrDefault();
             if (ticket == null) return;
             MessageBox.Show(this, ticket.FinalResultString() + "\n\n" + ticket.DetalizationValue + "\n" + ticket.Period + "; " + ticket.DateProcessing,
-                            "Квитанция", MessageBoxButtons.OK, ticket.FinalResultNotNull() ? MessageBoxIcon.Information : MessageBoxIcon.Warning);
+                            "Квитанция", MessageBoxButtons.OK, ticket.FinalResultAccepted() ? MessageBoxIcon.Information : MessageBoxIcon.Warning);
         }
 
         /// <summary>The last version of a report takes the report with it (DbAccess).</summary>

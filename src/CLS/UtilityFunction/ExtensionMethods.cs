@@ -47,7 +47,7 @@ namespace ERespondent.CLS.UtilityFunction
         /// <summary>
         /// A null result counts as not accepted, the same as false.
         /// </summary>
-        public static bool FinalResultNotNull(this Ticket ticket)
+        public static bool FinalResultAccepted(this Ticket ticket)
         {
             if (ticket.FinalResultAsBoolean.HasValue && ticket.FinalResultAsBoolean == true) return true;
             return false;
