@@ -12,9 +12,9 @@ namespace ERespondent.CLS.Update
     {
 
         private readonly ListView _listView;
-        public UpdateHelper(ListView lv)
+        public UpdateHelper(ListView listView)
         {
-            _listView = lv;
+            _listView = listView;
         }
         private delegate void AddItemCallback(ListViewItem lvi);
         /// <summary>
@@ -25,8 +25,8 @@ namespace ERespondent.CLS.Update
         {
             if (_listView.InvokeRequired)
             {
-                AddItemCallback c = new AddItemCallback(AddItem);
-                _listView.Invoke(c, new object[] { lvi });
+                AddItemCallback callback = new AddItemCallback(AddItem);
+                _listView.Invoke(callback, new object[] { lvi });
             }
             else
             {
@@ -39,11 +39,11 @@ namespace ERespondent.CLS.Update
             Information = 0, Warning = 1, Error = 2
         }
 
-        private void StatusUpdate(string description, IconState iSt)
+        private void StatusUpdate(string description, IconState iconState)
         {
             // The image index is the IconState value, so the list's image list must hold the icons
             // in the order Information, Warning, Error.
-            ListViewItem lvi = new ListViewItem("", (int)iSt);
+            ListViewItem lvi = new ListViewItem("", (int)iconState);
             lvi.SubItems.Add(DateTime.Now.ToLongTimeString());
             lvi.SubItems.Add(description);
             AddItem(lvi);
@@ -57,8 +57,8 @@ namespace ERespondent.CLS.Update
         {
             if (_listView.InvokeRequired)
             {
-                RestartCallback c = new RestartCallback(Restart);
-                _listView.Invoke(c);
+                RestartCallback callback = new RestartCallback(Restart);
+                _listView.Invoke(callback);
             }
             else
             {

@@ -15,7 +15,7 @@ namespace ERespondent.CLS.UtilityFunction
             if (gridSection.CurrentRow != null)
             {
 
-                bool anyCellIsNoEmpty = false;
+                bool anyCellIsFilled = false;
 
                 Int32 currentRow = gridSection.CurrentRow.Index;
 
@@ -26,10 +26,10 @@ namespace ERespondent.CLS.UtilityFunction
                         // Column 2 is read below as the row label, so the grid needs at least
                         // three columns.
                         if (gridSection[i, currentRow].Value != null)
-                            anyCellIsNoEmpty = true;
+                            anyCellIsFilled = true;
                     }
 
-                    if (anyCellIsNoEmpty)
+                    if (anyCellIsFilled)
                     {
                         if (gridSection[2, currentRow].Value != null)
                         {

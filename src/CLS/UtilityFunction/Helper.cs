@@ -26,7 +26,7 @@ namespace ERespondent.CLS.UtilityFunction
             int y = 2019;
             if (year.HasValue)
             {
-                y = Convert.ToInt32(year);
+                y = year.Value;
             }
             return Is2020Version(y);
         }
@@ -46,57 +46,57 @@ namespace ERespondent.CLS.UtilityFunction
         /// Удаление несуществующих направлений со старой версии справочника
         /// Используется при создании новой копии отчета
         /// </summary>
-        /// <param name="ver">Версия отчета</param>
-        internal static void DeleteObsoleteNapr(Version ver)
+        /// <param name="version">Версия отчета</param>
+        internal static void DeleteObsoleteNapr(Version version)
         {
             DbAccess dbAcc = new DbAccess();
-            Boolean hasdeleted = false;
+            Boolean hasDeleted = false;
 
             // Rows are taken in PRZ1 and RowIndex order from a copied list, so removing from the
             // collection does not break the loop. Once a row with an unknown direction is removed,
             // the following rows with code 0 are removed too, until a row with a known code ends
             // that run.
-            foreach (Section1_TER itemT1 in ver.Section1_TER.ToList().OrderBy(o => o.PRZ1).ThenBy(o => o.RowIndex))
+            foreach (Section1_TER itemT1 in version.Section1_TER.ToList().OrderBy(o => o.PRZ1).ThenBy(o => o.RowIndex))
             {
                 int kodNapr = itemT1.KodNapr ?? 0;
                 // The stored directions list is queried again for every row.
                 if(kodNapr != 0 && !dbAcc.GetDestinationSave().Select(ds => ds.CodeDirection).Contains(kodNapr))
                 {
-                    hasdeleted = true;
-                    ver.Section1_TER.Remove(itemT1);
+                    hasDeleted = true;
+                    version.Section1_TER.Remove(itemT1);
                 }
                 else if(itemT1.PRZ2 == 1 || itemT1.PRZ3 == 1)
                 {
-                    ver.Section1_TER.Remove(itemT1);
+                    version.Section1_TER.Remove(itemT1);
                 }
-                else if (hasdeleted)
+                else if (hasDeleted)
                 {
                     if (kodNapr == 0)
-                        ver.Section1_TER.Remove(itemT1);
-                    else hasdeleted = false;
+                        version.Section1_TER.Remove(itemT1);
+                    else hasDeleted = false;
                 }
             }
 
             // The flag is reset so a run in section 1 does not carry over to section 2.
-            hasdeleted = false;
+            hasDeleted = false;
 
-            foreach (Section2_MVT itemT2 in ver.Section2_MVT.ToList().OrderBy(o => o.PRZ1).ThenBy(o => o.RowIndex))
+            foreach (Section2_MVT itemT2 in version.Section2_MVT.ToList().OrderBy(o => o.PRZ1).ThenBy(o => o.RowIndex))
             {
                 int kodNapr = itemT2.KodNapr ?? 0;
                 if (kodNapr != 0 && !dbAcc.GetDestinationSave().Select(ds => ds.CodeDirection).Contains(kodNapr))
                 {
-                    hasdeleted = true;
-                    ver.Section2_MVT.Remove(itemT2);
+                    hasDeleted = true;
+                    version.Section2_MVT.Remove(itemT2);
                 }
                 else if (itemT2.PRZ2 == 1 || itemT2.PRZ3 == 1)
                 {
-                    ver.Section2_MVT.Remove(itemT2);
+                    version.Section2_MVT.Remove(itemT2);
                 }
-                else if (hasdeleted)
+                else if (hasDeleted)
                 {
                     if (kodNapr == 0)
-                        ver.Section2_MVT.Remove(itemT2);
-                    else hasdeleted = false;
+                        version.Section2_MVT.Remove(itemT2);
+                    else hasDeleted = false;
                 }
             }
         }

@@ -16,14 +16,14 @@ namespace ERespondent.CLS.Validation
                 errorText = null;
                 return true;
             }
-            DateTime dt = new DateTime();
+            DateTime date;
             // Parsing uses the current culture, so the same text can parse differently on other
             // machines.
-            if (DateTime.TryParse(dateForCheck, out dt))
+            if (DateTime.TryParse(dateForCheck, out date))
             {
                 if (onlyThisYear)
                 {
-                    if (dt.Year != (int?)yearIntroduction)
+                    if (date.Year != yearIntroduction)
                     {
                         errorText = @"Некорректная дата. Проверьте год внедрения.";
                         return false;
@@ -31,7 +31,7 @@ namespace ERespondent.CLS.Validation
                 }
                 else
                 {
-                    if (dt.Year < (yearIntroduction - 2))
+                    if (date.Year < yearIntroduction - 2)
                     {
                         errorText = @"Некорректная дата. Проверьте год внедрения.";
                         return false;
