@@ -122,7 +122,7 @@ namespace ERespondent.CLS.XML
 
 
             //Отчет
-            var rerportChild = new XElement("REPORT",
+            var reportChild = new XElement("REPORT",
              new XElement("DESCRIPTION_REPORT",
                 new XAttribute("CODE", _version.Report.KodOrganization.ToString().PadLeft(12, '0')),
                 new XAttribute("NO", _version.Report.NameOrganization ?? ""),
@@ -139,7 +139,7 @@ namespace ERespondent.CLS.XML
             var rootElem = new XElement("REROPT_ROOT");
 
             // The report is the only child of the root.
-            rootElem.Add(rerportChild);
+            rootElem.Add(reportChild);
             return rootElem;
         }
 
@@ -176,34 +176,34 @@ namespace ERespondent.CLS.XML
         /// Same layout as section 1, with fuel codes before and after and the local fuel use in
         /// place of the actual saving.
         /// </summary>
-        private void CreateXmlElementsSection2(List<XNode> s2, Section2_MVT c, int i)
+        private void CreateXmlElementsSection2(List<XNode> s2, Section2_MVT row, int rowIndex)
         {
             // M carries the measure name only for row type 1; every other type gets an empty M,
             // and a missing name also gives an empty string.
-            var rowType = CheckRowExt.CheckRowType(c);
+            var rowType = CheckRowExt.CheckRowType(row);
             // Attribute names are "I" plus the column id, for example I202 for the event number.
             // Empty amounts are written as 0. Money columns are rounded to whole numbers and
             // volumes to two decimals. Math.Round rounds halves to even, so 2.5 gives 2 and 3.5
             // gives 4.
             s2.Add(new XElement("row",
-                new XAttribute("NR", c.PRZ1),
+                new XAttribute("NR", row.PRZ1),
                 new XAttribute("RT", rowType),
-                new XAttribute("M", rowType == 1 ? c.NameMeropr != null ? c.NameMeropr : "" : ""),
-                new XAttribute("I" + (int)IdColS2.CodeDir, c.KodNapr ?? 0),
-                new XAttribute("I" + (int)IdColS2.NumbEvent, String.IsNullOrEmpty(c.NumbEvent) ? "" : (c.NumbEvent.Length <= this.numbEventLength ? c.NumbEvent : c.NumbEvent.Substring(0, numbEventLength)).Trim()),
-                new XAttribute("I" + (int)IdColS2.DateIntro, c.DateIntro.HasValue ? c.DateIntro.Value.Date.ToString(datePatternRU) : c.DateIntro.ToString()),
-                new XAttribute("I" + (int)IdColS2.VolIntro, Math.Round(c.VolumeIntro ?? 0, 2)),
-                new XAttribute("I" + (int)IdColS2.CodeFuelBefore, c.KodFuelBefore ?? 0),
-                new XAttribute("I" + (int)IdColS2.CodeFuelAfter, c.KodFuelAfter ?? 0),
-                new XAttribute("I" + (int)IdColS2.UsingMvt, Math.Round(c.UsingMVT ?? 0, 2)),
-                new XAttribute("I" + (int)IdColS2.AllCost, Math.Round(c.AllCosts ?? 0, 0)),
-                new XAttribute("I" + (int)IdColS2.NatBudgetFin, Math.Round(c.NatBudgetFinance ?? 0, 0)),
-                new XAttribute("I" + (int)IdColS2.InvFunds, Math.Round(c.InvestmentFunds ?? 0, 0)),
-                new XAttribute("I" + (int)IdColS2.NatBudget, Math.Round(c.NationalBudget ?? 0, 0)),
-                new XAttribute("I" + (int)IdColS2.LocalBudget, Math.Round(c.LocalBudget ?? 0, 0)),
-                new XAttribute("I" + (int)IdColS2.Org, Math.Round(c.Organization ?? 0, 0)),
-                new XAttribute("I" + (int)IdColS2.Credit, Math.Round(c.Credit ?? 0, 0)),
-                new XAttribute("I" + (int)IdColS2.Other, Math.Round(c.Other ?? 0, 0))
+                new XAttribute("M", rowType == 1 ? row.NameMeropr ?? "" : ""),
+                new XAttribute("I" + (int)IdColS2.CodeDir, row.KodNapr ?? 0),
+                new XAttribute("I" + (int)IdColS2.NumbEvent, String.IsNullOrEmpty(row.NumbEvent) ? "" : (row.NumbEvent.Length <= numbEventLength ? row.NumbEvent : row.NumbEvent.Substring(0, numbEventLength)).Trim()),
+                new XAttribute("I" + (int)IdColS2.DateIntro, row.DateIntro.HasValue ? row.DateIntro.Value.Date.ToString(datePatternRU) : row.DateIntro.ToString()),
+                new XAttribute("I" + (int)IdColS2.VolIntro, Math.Round(row.VolumeIntro ?? 0, 2)),
+                new XAttribute("I" + (int)IdColS2.CodeFuelBefore, row.KodFuelBefore ?? 0),
+                new XAttribute("I" + (int)IdColS2.CodeFuelAfter, row.KodFuelAfter ?? 0),
+                new XAttribute("I" + (int)IdColS2.UsingMvt, Math.Round(row.UsingMVT ?? 0, 2)),
+                new XAttribute("I" + (int)IdColS2.AllCost, Math.Round(row.AllCosts ?? 0, 0)),
+                new XAttribute("I" + (int)IdColS2.NatBudgetFin, Math.Round(row.NatBudgetFinance ?? 0, 0)),
+                new XAttribute("I" + (int)IdColS2.InvFunds, Math.Round(row.InvestmentFunds ?? 0, 0)),
+                new XAttribute("I" + (int)IdColS2.NatBudget, Math.Round(row.NationalBudget ?? 0, 0)),
+                new XAttribute("I" + (int)IdColS2.LocalBudget, Math.Round(row.LocalBudget ?? 0, 0)),
+                new XAttribute("I" + (int)IdColS2.Org, Math.Round(row.Organization ?? 0, 0)),
+                new XAttribute("I" + (int)IdColS2.Credit, Math.Round(row.Credit ?? 0, 0)),
+                new XAttribute("I" + (int)IdColS2.Other, Math.Round(row.Other ?? 0, 0))
             ));
         }
 
@@ -211,27 +211,27 @@ namespace ERespondent.CLS.XML
         /// Builds one section 1 row. NR comes from PRZ1, and RT comes from CheckRowExt. Numbers,
         /// dates and text follow the same rules as in section 2.
         /// </summary>
-        private void CreateXmlElementsSection1(List<XNode> s1, Section1_TER c, int i)
+        private void CreateXmlElementsSection1(List<XNode> s1, Section1_TER row, int rowIndex)
         {
             // The row type decides whether the measure name is written to M.
-            var rowType = CheckRowExt.CheckRowType(c);
+            var rowType = CheckRowExt.CheckRowType(row);
             s1.Add(new XElement("row",
-                    new XAttribute("NR", c.PRZ1),
+                    new XAttribute("NR", row.PRZ1),
                     new XAttribute("RT", rowType),
-                    new XAttribute("M", rowType == 1 ? c.NameMeropr != null ? c.NameMeropr : "" : ""),
-                    new XAttribute("I" + (int)IdColS1.CodeDir, c.KodNapr ?? 0),
-                    new XAttribute("I" + (int)IdColS1.NumbEvent, String.IsNullOrEmpty(c.NumbEvent) ? "" : (c.NumbEvent.Length <= this.numbEventLength ? c.NumbEvent : c.NumbEvent.Substring(0, numbEventLength)).Trim()),
-                    new XAttribute("I" + (int)IdColS1.DateIntro, c.DateIntro.HasValue ? c.DateIntro.Value.Date.ToString(datePatternRU) : c.DateIntro.ToString()),
-                    new XAttribute("I" + (int)IdColS1.VolIntro, Math.Round(c.VolumeIntro ?? 0, 2)),
-                    new XAttribute("I" + (int)IdColS1.ActSaving, Math.Round(c.ActualSaving ?? 0, 2)),
-                    new XAttribute("I" + (int)IdColS1.AllCost, Math.Round(c.AllCost ?? 0, 0)),
-                    new XAttribute("I" + (int)IdColS1.NatBudgetFin, Math.Round(c.NatBudgetFinance ?? 0, 0)),
-                    new XAttribute("I" + (int)IdColS1.InvFunds, Math.Round(c.InvestmentFunds ?? 0, 0)),
-                    new XAttribute("I" + (int)IdColS1.NatBudget, Math.Round(c.NationalBudget ?? 0, 0)),
-                    new XAttribute("I" + (int)IdColS1.LocalBudget, Math.Round(c.LocalBudget ?? 0, 0)),
-                    new XAttribute("I" + (int)IdColS1.Org, Math.Round(c.Organization ?? 0, 0)),
-                    new XAttribute("I" + (int)IdColS1.Credit, Math.Round(c.Credit ?? 0, 0)),
-                    new XAttribute("I" + (int)IdColS1.Other, Math.Round(c.Other ?? 0, 0))
+                    new XAttribute("M", rowType == 1 ? row.NameMeropr ?? "" : ""),
+                    new XAttribute("I" + (int)IdColS1.CodeDir, row.KodNapr ?? 0),
+                    new XAttribute("I" + (int)IdColS1.NumbEvent, String.IsNullOrEmpty(row.NumbEvent) ? "" : (row.NumbEvent.Length <= numbEventLength ? row.NumbEvent : row.NumbEvent.Substring(0, numbEventLength)).Trim()),
+                    new XAttribute("I" + (int)IdColS1.DateIntro, row.DateIntro.HasValue ? row.DateIntro.Value.Date.ToString(datePatternRU) : row.DateIntro.ToString()),
+                    new XAttribute("I" + (int)IdColS1.VolIntro, Math.Round(row.VolumeIntro ?? 0, 2)),
+                    new XAttribute("I" + (int)IdColS1.ActSaving, Math.Round(row.ActualSaving ?? 0, 2)),
+                    new XAttribute("I" + (int)IdColS1.AllCost, Math.Round(row.AllCost ?? 0, 0)),
+                    new XAttribute("I" + (int)IdColS1.NatBudgetFin, Math.Round(row.NatBudgetFinance ?? 0, 0)),
+                    new XAttribute("I" + (int)IdColS1.InvFunds, Math.Round(row.InvestmentFunds ?? 0, 0)),
+                    new XAttribute("I" + (int)IdColS1.NatBudget, Math.Round(row.NationalBudget ?? 0, 0)),
+                    new XAttribute("I" + (int)IdColS1.LocalBudget, Math.Round(row.LocalBudget ?? 0, 0)),
+                    new XAttribute("I" + (int)IdColS1.Org, Math.Round(row.Organization ?? 0, 0)),
+                    new XAttribute("I" + (int)IdColS1.Credit, Math.Round(row.Credit ?? 0, 0)),
+                    new XAttribute("I" + (int)IdColS1.Other, Math.Round(row.Other ?? 0, 0))
                 ));
         }
     }
