@@ -16,7 +16,7 @@ namespace ERespondent.DAL
     {
         #region Fields, Ctor
         private ERespondentEntities _context;
-        private Version _newVersion;
+        private Version _currentVersion;
         private Report _newReport;
 
         //Обертки для источников данных
@@ -130,19 +130,18 @@ namespace ERespondent.DAL
                     // sections go with it by cascade.
                     if (versionItem.Report.Versions.Count == 1)
                     {
-                        var report2 = versionItem.Report;
-                        RemoveReport(report2);
+                        RemoveReport(versionItem.Report);
                         return;
                     }
                 }
             }
 
-            var okpo2 = item as OKPO;
-            if (okpo2 != null)
+            var okpo = item as OKPO;
+            if (okpo != null)
             {
                 OKPO okpoItem =
                     _context.OKPOes.Local
-                        .Where(o => o == okpo2 || (okpo2.CodeRecord != 0 && o.CodeRecord == okpo2.CodeRecord))
+                        .Where(o => o == okpo || (okpo.CodeRecord != 0 && o.CodeRecord == okpo.CodeRecord))
                         .FirstOrDefault();
                 if (okpoItem != null)
                 {
@@ -242,12 +241,12 @@ namespace ERespondent.DAL
             // when the code itself changes.
             if(oldOkpo == newOkpo.CodeOKPO)
             {
-                var correntOkpo =
+                var currentOkpo =
                   _context.OKPOes.Local
                         .Where(o => o.CodeOKPO == oldOkpo).FirstOrDefault();
-                if (correntOkpo != null)
+                if (currentOkpo != null)
                 {
-                    correntOkpo.NameOrganization = newOkpo.NameOrganization;
+                    currentOkpo.NameOrganization = newOkpo.NameOrganization;
                 }
             }
             else
@@ -260,13 +259,13 @@ namespace ERespondent.DAL
                 }
                 else
                 {
-                    var correntOkpo =
+                    var currentOkpo =
                     _context.OKPOes.Local
                         .Where(o => o.CodeOKPO == oldOkpo).FirstOrDefault();
-                    if (correntOkpo != null)
+                    if (currentOkpo != null)
                     {
-                        correntOkpo.CodeOKPO = newOkpo.CodeOKPO;
-                        correntOkpo.NameOrganization = newOkpo.NameOrganization;
+                        currentOkpo.CodeOKPO = newOkpo.CodeOKPO;
+                        currentOkpo.NameOrganization = newOkpo.NameOrganization;
                     }
                 }
             }        
@@ -332,7 +331,7 @@ namespace ERespondent.DAL
                 Period = 1
             };
 
-            _newVersion = new Version()
+            _currentVersion = new Version()
             {
                 Report = _newReport,
                 DateEdit = DateTime.Now,
@@ -344,7 +343,7 @@ namespace ERespondent.DAL
             // The report and its version are added to the context at once; nothing reaches the
             // database before Save, and CancelChanges takes them out again.
             _context.Reports.Local.Add(_newReport);
-            _context.Versions.Local.Add(_newVersion);
+            _context.Versions.Local.Add(_currentVersion);
             #endregion  
 
             #region s1(prz1, prz2, prz3), s2(prz1, prz2, prz3)
@@ -352,7 +351,7 @@ namespace ERespondent.DAL
             // PRZ1 value, and the ListChanged handlers carry grid adds and deletes into the
             // context.
             BindingList<Section1_TER> s1_prz1 =
-                new BindingList<Section1_TER>(_newVersion.Section1_TER.ToBindingList().Where(o => o.PRZ1 == 1).ToList());
+                new BindingList<Section1_TER>(_currentVersion.Section1_TER.ToBindingList().Where(o => o.PRZ1 == 1).ToList());
             s1_prz1.ListChanged += (sender, e) =>
             {
                 BindingList<Section1_TER> sectionBindingList = (BindingList<Section1_TER>)sender;
@@ -360,7 +359,7 @@ namespace ERespondent.DAL
             };
 
             BindingList<Section1_TER> s1_prz2 =
-                new BindingList<Section1_TER>(_newVersion.Section1_TER.ToBindingList().Where(o => o.PRZ1 == 2).ToList());
+                new BindingList<Section1_TER>(_currentVersion.Section1_TER.ToBindingList().Where(o => o.PRZ1 == 2).ToList());
             s1_prz2.ListChanged += (sender, e) =>
             {
                 BindingList<Section1_TER> sectionBindingList = (BindingList<Section1_TER>)sender;
@@ -368,7 +367,7 @@ namespace ERespondent.DAL
             };
 
             BindingList<Section1_TER> s1_prz3 =
-                new BindingList<Section1_TER>(_newVersion.Section1_TER.ToBindingList().Where(o => o.PRZ1 == 3).ToList());
+                new BindingList<Section1_TER>(_currentVersion.Section1_TER.ToBindingList().Where(o => o.PRZ1 == 3).ToList());
             s1_prz3.ListChanged += (sender, e) =>
             {
                 BindingList<Section1_TER> sectionBindingList = (BindingList<Section1_TER>)sender;
@@ -376,7 +375,7 @@ namespace ERespondent.DAL
             };
 
             BindingList<Section2_MVT> s2_prz1 =
-                new BindingList<Section2_MVT>(_newVersion.Section2_MVT.ToBindingList().Where(o => o.PRZ1 == 1).ToList());
+                new BindingList<Section2_MVT>(_currentVersion.Section2_MVT.ToBindingList().Where(o => o.PRZ1 == 1).ToList());
             s2_prz1.ListChanged += (sender, e) =>
             {
                 var sectionBindingList = (BindingList<Section2_MVT>)sender;
@@ -384,7 +383,7 @@ namespace ERespondent.DAL
             };
 
             BindingList<Section2_MVT> s2_prz2 =
-                new BindingList<Section2_MVT>(_newVersion.Section2_MVT.ToBindingList().Where(o => o.PRZ1 == 2).ToList());
+                new BindingList<Section2_MVT>(_currentVersion.Section2_MVT.ToBindingList().Where(o => o.PRZ1 == 2).ToList());
             s2_prz2.ListChanged += (sender, e) =>
             {
                 var sectionBindingList = (BindingList<Section2_MVT>)sender;
@@ -392,7 +391,7 @@ namespace ERespondent.DAL
             };
 
             BindingList<Section2_MVT> s2_prz3 =
-                new BindingList<Section2_MVT>(_newVersion.Section2_MVT.ToBindingList().Where(o => o.PRZ1 == 3).ToList());
+                new BindingList<Section2_MVT>(_currentVersion.Section2_MVT.ToBindingList().Where(o => o.PRZ1 == 3).ToList());
             s2_prz3.ListChanged += (sender, e) =>
             {
                 var sectionBindingList = (BindingList<Section2_MVT>)sender;
@@ -419,32 +418,32 @@ namespace ERespondent.DAL
             #region Plan
             // Plan, task and comment are shown as a single record each. When the version has none,
             // an empty one is added so that the form always has something to bind to.
-            planItem = _newVersion.Section3_Plan.FirstOrDefault();
+            planItem = _currentVersion.Section3_Plan.FirstOrDefault();
             if (planItem == null)
             {
-                planItem = new Section3_Plan() { };
-                _newVersion.Section3_Plan.Add(planItem);
+                planItem = new Section3_Plan();
+                _currentVersion.Section3_Plan.Add(planItem);
             }
             #endregion
 
             #region Task
-            taskItem = _newVersion.Section3_Task.FirstOrDefault();
+            taskItem = _currentVersion.Section3_Task.FirstOrDefault();
             if (taskItem == null)
             {
-                taskItem = new Section3_Task() { };
-                _newVersion.Section3_Task.Add(taskItem);
+                taskItem = new Section3_Task();
+                _currentVersion.Section3_Task.Add(taskItem);
             }
             #endregion
 
             #region Comment
-            comment = _newVersion.Comments.FirstOrDefault();
+            comment = _currentVersion.Comments.FirstOrDefault();
             if (comment == null)
             {
-                comment = new Comment() { };
-                _newVersion.Comments.Add(comment);
+                comment = new Comment();
+                _currentVersion.Comments.Add(comment);
             }
             #endregion
-            return _newVersion;
+            return _currentVersion;
         }
         #endregion
 
@@ -458,48 +457,48 @@ namespace ERespondent.DAL
             _context.DestinationSaves.Load();
             // FirstOrDefault gives null for an unknown id, and the next line then throws a
             // NullReferenceException, so idVersion has to exist.
-            _newVersion = _context.Versions.Local.FirstOrDefault(o => o.VersionId == idVersion);
+            _currentVersion = _context.Versions.Local.FirstOrDefault(o => o.VersionId == idVersion);
             _newReport = null;
             #endregion
 
             #region s1(prz1, prz2, prz3), s2(prz1, prz2, prz3)
             // Rows are sorted by RowIndex so that they show in their saved order.
-            BindingList<Section1_TER> s1_prz1 = new BindingList<Section1_TER>(_newVersion.Section1_TER.ToBindingList().Where(o => o.PRZ1 == 1).OrderBy(col => col.RowIndex).ToList());
+            BindingList<Section1_TER> s1_prz1 = new BindingList<Section1_TER>(_currentVersion.Section1_TER.ToBindingList().Where(o => o.PRZ1 == 1).OrderBy(col => col.RowIndex).ToList());
             s1_prz1.ListChanged += (sender, e) =>
             {
                 var sectionBindingList = (BindingList<Section1_TER>)sender;
                 ItemChange(sectionBindingList, DbAccess.PropertyReportRow.PRZ1, e);
             };
 
-            BindingList<Section1_TER> s1_prz2 = new BindingList<Section1_TER>(_newVersion.Section1_TER.ToBindingList().Where(o => o.PRZ1 == 2).OrderBy(col => col.RowIndex).ToList());
+            BindingList<Section1_TER> s1_prz2 = new BindingList<Section1_TER>(_currentVersion.Section1_TER.ToBindingList().Where(o => o.PRZ1 == 2).OrderBy(col => col.RowIndex).ToList());
             s1_prz2.ListChanged += (sender, e) =>
             {
                 var sectionBindingList = (BindingList<Section1_TER>)sender;
                 ItemChange(sectionBindingList, DbAccess.PropertyReportRow.PRZ2, e);
             };
 
-            BindingList<Section1_TER> s1_prz3 = new BindingList<Section1_TER>(_newVersion.Section1_TER.ToBindingList().Where(o => o.PRZ1 == 3).OrderBy(col => col.RowIndex).ToList());
+            BindingList<Section1_TER> s1_prz3 = new BindingList<Section1_TER>(_currentVersion.Section1_TER.ToBindingList().Where(o => o.PRZ1 == 3).OrderBy(col => col.RowIndex).ToList());
             s1_prz3.ListChanged += (sender, e) =>
             {
                 var sectionBindingList = (BindingList<Section1_TER>)sender;
                 ItemChange(sectionBindingList, DbAccess.PropertyReportRow.PRZ3, e);
             };
 
-            BindingList<Section2_MVT> s2_prz1 = new BindingList<Section2_MVT>(_newVersion.Section2_MVT.ToBindingList().Where(o => o.PRZ1 == 1).OrderBy(col => col.RowIndex).ToList());
+            BindingList<Section2_MVT> s2_prz1 = new BindingList<Section2_MVT>(_currentVersion.Section2_MVT.ToBindingList().Where(o => o.PRZ1 == 1).OrderBy(col => col.RowIndex).ToList());
             s2_prz1.ListChanged += (sender, e) =>
             {
                 var sectionBindingList = (BindingList<Section2_MVT>)sender;
                 ItemChange(sectionBindingList, DbAccess.PropertyReportRow.PRZ1, e);
             };
 
-            BindingList<Section2_MVT> s2_prz2 = new BindingList<Section2_MVT>(_newVersion.Section2_MVT.ToBindingList().Where(o => o.PRZ1 == 2).OrderBy(col => col.RowIndex).ToList());
+            BindingList<Section2_MVT> s2_prz2 = new BindingList<Section2_MVT>(_currentVersion.Section2_MVT.ToBindingList().Where(o => o.PRZ1 == 2).OrderBy(col => col.RowIndex).ToList());
             s2_prz2.ListChanged += (sender, e) =>
             {
                 var sectionBindingList = (BindingList<Section2_MVT>)sender;
                 ItemChange(sectionBindingList, DbAccess.PropertyReportRow.PRZ2, e);
             };
 
-            BindingList<Section2_MVT> s2_prz3 = new BindingList<Section2_MVT>(_newVersion.Section2_MVT.ToBindingList().Where(o => o.PRZ1 == 3).OrderBy(col => col.RowIndex).ToList());
+            BindingList<Section2_MVT> s2_prz3 = new BindingList<Section2_MVT>(_currentVersion.Section2_MVT.ToBindingList().Where(o => o.PRZ1 == 3).OrderBy(col => col.RowIndex).ToList());
             s2_prz3.ListChanged += (sender, e) =>
             {
                 var sectionBindingList = (BindingList<Section2_MVT>)sender;
@@ -522,32 +521,32 @@ namespace ERespondent.DAL
             #endregion
 
             #region Plan
-            planItem = _newVersion.Section3_Plan.FirstOrDefault();
+            planItem = _currentVersion.Section3_Plan.FirstOrDefault();
             if (planItem == null)
             {
-                planItem = new Section3_Plan() { };
-                _newVersion.Section3_Plan.Add(planItem);
+                planItem = new Section3_Plan();
+                _currentVersion.Section3_Plan.Add(planItem);
             }
             #endregion
 
             #region Task
-            taskItem = _newVersion.Section3_Task.FirstOrDefault();
+            taskItem = _currentVersion.Section3_Task.FirstOrDefault();
             if (taskItem == null)
             {
-                taskItem = new Section3_Task() { };
-                _newVersion.Section3_Task.Add(taskItem);
+                taskItem = new Section3_Task();
+                _currentVersion.Section3_Task.Add(taskItem);
             }
             #endregion
 
             #region Comment
-            comment = _newVersion.Comments.FirstOrDefault();
+            comment = _currentVersion.Comments.FirstOrDefault();
             if (comment == null)
             {
-                comment = new Comment() { };
-                _newVersion.Comments.Add(comment);
+                comment = new Comment();
+                _currentVersion.Comments.Add(comment);
             }
             #endregion
-            return _newVersion;
+            return _currentVersion;
         }
         #endregion
 
@@ -562,24 +561,24 @@ namespace ERespondent.DAL
                 // context have drifted apart and the method throws before touching the context.
                 var itemsAdded = list.Except
                     (
-                        _newVersion.Section1_TER.Where(o => o.PRZ1 == (byte)property)
+                        _currentVersion.Section1_TER.Where(o => o.PRZ1 == (byte)property)
                     );
                 if (itemsAdded.Count() != 1) throw new Exception("Ошибка изменения коллекции! Количество элементов для добавления: " + itemsAdded.Count() + ". Ожидался 1 элемент.");
-                var addItems = itemsAdded.FirstOrDefault();
+                var addedItem = itemsAdded.FirstOrDefault();
                 // A new grid row starts empty, so it takes the organization code of the report
                 // that owns the current version.
-                addItems.KodOrganization = _newVersion.Report.KodOrganization;
+                addedItem.KodOrganization = _currentVersion.Report.KodOrganization;
                 // The row gets its PRZ1 value and its Version link from the list it was added to,
                 // so a row added to the second list is stored with PRZ1 = 2.
-                var section = ChoiceProperty(addItems, property);
-                _newVersion.Section1_TER.Add(section);
+                var section = ChoiceProperty(addedItem, property);
+                _currentVersion.Section1_TER.Add(section);
             }
             else if (e.ListChangedType == ListChangedType.ItemDeleted)
             {
                 // Reverse of the add case: version rows with this PRZ1 value minus the bound list
                 // should be the single row the user removed; zero or several means the view is out
                 // of step, so it throws.
-                var itemsDeleted = _newVersion.Section1_TER.Where(o => o.PRZ1 == (byte)property).Except(list);
+                var itemsDeleted = _currentVersion.Section1_TER.Where(o => o.PRZ1 == (byte)property).Except(list);
                 if (itemsDeleted.Count() != 1) throw new Exception("Ошибка изменения коллекции! Количество элементов для удаления: " + itemsDeleted.Count() + ". Ожидался 1 элемент.");
                 var section = itemsDeleted.FirstOrDefault();
                 if (section != null)
@@ -597,17 +596,17 @@ namespace ERespondent.DAL
             {
                 var itemsAdded = list.Except
                     (
-                        _newVersion.Section2_MVT.Where(o => o.PRZ1 == (byte)property)
+                        _currentVersion.Section2_MVT.Where(o => o.PRZ1 == (byte)property)
                     );
                 if (itemsAdded.Count() != 1) throw new Exception("Ошибка изменения коллекции! Количество элементов для добавления: " + itemsAdded.Count() + ". Ожидался 1 элемент.");
-                var addItems = itemsAdded.FirstOrDefault();
-                addItems.KodOrganization = _newVersion.Report.KodOrganization;
-                var section = ChoiceProperty(addItems, property);
-                _newVersion.Section2_MVT.Add(section);
+                var addedItem = itemsAdded.FirstOrDefault();
+                addedItem.KodOrganization = _currentVersion.Report.KodOrganization;
+                var section = ChoiceProperty(addedItem, property);
+                _currentVersion.Section2_MVT.Add(section);
             }
             else if (e.ListChangedType == ListChangedType.ItemDeleted)
             {
-                var itemsDeleted = _newVersion.Section2_MVT.Where(o => o.PRZ1 == (byte)property).Except(list);
+                var itemsDeleted = _currentVersion.Section2_MVT.Where(o => o.PRZ1 == (byte)property).Except(list);
                 if (itemsDeleted.Count() != 1) throw new Exception("Ошибка изменения коллекции! Количество элементов для удаления: " + itemsDeleted.Count() + ". Ожидался 1 элемент.");
                 var section = itemsDeleted.FirstOrDefault();
                 if (section != null)
@@ -628,17 +627,17 @@ namespace ERespondent.DAL
         {
             switch (property)
             {
-                case (DbAccess.PropertyReportRow.PRZ1):
+                case PropertyReportRow.PRZ1:
                     {
                         item = SetProperty(item, "PRZ1", "1");
                         break;
                     }
-                case (DbAccess.PropertyReportRow.PRZ2):
+                case PropertyReportRow.PRZ2:
                     {
                         item = SetProperty(item, "PRZ1", "2");
                         break;
                     }
-                case (DbAccess.PropertyReportRow.PRZ3):
+                case PropertyReportRow.PRZ3:
                     {
                         item = SetProperty(item, "PRZ1", "3");
                         break;
@@ -651,10 +650,10 @@ namespace ERespondent.DAL
         {
             // T must have writable PRZ1 and Version properties; if either is missing, GetProperty
             // returns null and SetValue throws.
-            PropertyInfo prop = typeof(T).GetProperty(property);
-            PropertyInfo prop2 = typeof(T).GetProperty("Version");
-            prop.SetValue(item, byte.Parse(value), null);
-            prop2.SetValue(item, _newVersion, null);
+            PropertyInfo propertyInfo = typeof(T).GetProperty(property);
+            PropertyInfo versionProperty = typeof(T).GetProperty("Version");
+            propertyInfo.SetValue(item, byte.Parse(value), null);
+            versionProperty.SetValue(item, _currentVersion, null);
             return item;
         }
 
@@ -671,16 +670,15 @@ namespace ERespondent.DAL
         #region Save, Check, Cancel Changes
         public bool HasChanges()
         {
-            bool res = _context.ChangeTracker.HasChanges();
-            return res;
+            return _context.ChangeTracker.HasChanges();
         }
         public void Save()
         {
             // Only the version last created or opened gets a new edit time; other changes are
             // saved without one.
-            if (_newVersion != null)
+            if (_currentVersion != null)
             {
-                _newVersion.DateLastEdit = DateTime.Now;
+                _currentVersion.DateLastEdit = DateTime.Now;
             }
             _context.SaveChanges();          
             _newReport = null;
@@ -690,9 +688,9 @@ namespace ERespondent.DAL
         {
             // This only undoes a report made with CreateReport and not yet saved; Save and
             // OpenReport clear _newReport. Other pending edits stay in the context.
-            if (_newVersion != null && _newReport != null)
+            if (_currentVersion != null && _newReport != null)
             {
-                _context.Versions.Remove(_newVersion);
+                _context.Versions.Remove(_currentVersion);
                 _context.Reports.Remove(_newReport);
             }
         }
