@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Net.NetworkInformation;
 using System.Windows.Forms;
 using ERespondent.DAL;
 using ERespondent.Entity;
-using Convert = System.Convert;
 
 namespace ERespondent.DataBaseImport
 {
@@ -138,7 +136,7 @@ namespace ERespondent.DataBaseImport
         /// <param name="connection">Подключение к БД.</param>
         private Report ReaderRawReport(int idReport, List<int> versionsId, SqlConnection connection)
         {
-            SqlCommand sqlReports;
+            SqlCommand command;
             SqlDataAdapter adapter = new SqlDataAdapter();
 
             DataTable tableReports = new DataTable("Reports");
@@ -147,18 +145,18 @@ namespace ERespondent.DataBaseImport
 
 
             // The id is an int, so the concatenated query can only contain digits.
-            sqlReports = new SqlCommand($"select * from Reports where ReportId=" + idReport, connection);
-            adapter.SelectCommand = sqlReports;
+            command = new SqlCommand("select * from Reports where ReportId=" + idReport, connection);
+            adapter.SelectCommand = command;
             adapter.Fill(tableReports);
 
-            sqlReports = new SqlCommand($"select * from Version where ReportId=" + idReport, connection);
-            adapter.SelectCommand = sqlReports;
+            command = new SqlCommand("select * from Version where ReportId=" + idReport, connection);
+            adapter.SelectCommand = command;
             adapter.Fill(tableVersions);
 
             // The full fuel table is re-read for every report. It is used in CreateReport to map
             // section 2 fuel codes.
-            sqlReports = new SqlCommand($"select * from TypeFuelEnergy", connection);
-            adapter.SelectCommand = sqlReports;
+            command = new SqlCommand("select * from TypeFuelEnergy", connection);
+            adapter.SelectCommand = command;
             adapter.Fill(tableFuel);
 
             return CreateReport(tableReports, tableVersions, tableFuel, connection);
@@ -176,16 +174,16 @@ namespace ERespondent.DataBaseImport
             // This assumes exactly one Reports row per id. An empty table throws here, and the
             // exception is caught in Processing, which aborts the whole import.
             short year = Convert.ToInt16(report.Rows[0][3]); // Получаем год отчета.
-            byte kvart = Convert.ToByte(report.Rows[0][4]); //Получаем квартал.
+            byte quarter = Convert.ToByte(report.Rows[0][4]); //Получаем квартал.
 
             // Only reports from 2016 or earlier, in quarter 1 or 2, are imported. For example,
             // 2016 Q2 is imported, while 2016 Q3 and 2017 Q1 return null and are dropped by the
             // caller.
-            if (year <= 2016 && (kvart == 1 || kvart == 2))
+            if (year <= 2016 && (quarter == 1 || quarter == 2))
             {
                 
                 //Создаем новый отчет.
-                Report report1 = new Report()
+                Report newReport = new Report()
                 {
                     //Создаем свойства.
                     KodOrganization = Convert.ToInt64(report.Rows[0][1]),
@@ -201,14 +199,14 @@ namespace ERespondent.DataBaseImport
                 {
                     // Each source version becomes a new entity. Source ids are not carried over,
                     // so the store assigns its own.
-                    var v = new Entity.Version(); //Создаем новый объект.
-                    v.DateEdit = Convert.ToDateTime(version[2]);
-                    v.DateLastEdit = Convert.ToDateTime(version[3]);
-                    v.Status = Convert.ToString(version[4]);
-                    v.ControlFunction = Convert.ToString(version[5]);
+                    var newVersion = new Entity.Version(); //Создаем новый объект.
+                    newVersion.DateEdit = Convert.ToDateTime(version[2]);
+                    newVersion.DateLastEdit = Convert.ToDateTime(version[3]);
+                    newVersion.Status = Convert.ToString(version[4]);
+                    newVersion.ControlFunction = Convert.ToString(version[5]);
                     // Agree is the only version date that may be null. DateEdit, DateLastEdit and
                     // the other fields above throw on DBNull.
-                    v.Agree = version[6].GetType() == typeof(DBNull) ? null : (DateTime?)Convert.ToDateTime(version[6]);
+                    newVersion.Agree = version[6].GetType() == typeof(DBNull) ? null : (DateTime?)Convert.ToDateTime(version[6]);
                     //Получаем списки Версии отчета.
                     DataTable tableS1;
                     DataTable tableS2;
@@ -224,7 +222,7 @@ namespace ERespondent.DataBaseImport
                     foreach (DataRow rowS1 in tableS1.Rows)
                     {
                         var data = new Section1_TER();
-                        data.Version = v;
+                        data.Version = newVersion;
                         // Columns are read by position. Indexes 0 to 2 hold source ids and are not
                         // copied, and the data starts at index 3.
                         data.KodOrganization = rowS1[3].GetType() == typeof(DBNull) ? null : (long?)Convert.ToInt64(rowS1[3]);
@@ -257,14 +255,14 @@ namespace ERespondent.DataBaseImport
                         // null is still kept, because null == 0 is false for nullable values.
                         if (!(data.PRZ1 == 0 && data.PRZ2 == 0 && data.PRZ3 == 0))
                         {
-                            v.Section1_TER.Add(data);
+                            newVersion.Section1_TER.Add(data);
                         }
                     }
                     //Заполняем раздел 2.
                     foreach (DataRow rowS2 in tableS2.Rows)
                     {
                         var data = new Section2_MVT();
-                        data.Version = v;
+                        data.Version = newVersion;
                         data.KodOrganization = rowS2[3].GetType() == typeof(DBNull) ? null : (long?)Convert.ToInt64(rowS2[3]);
                         data.PRZ1 = rowS2[4].GetType() == typeof(DBNull) ? null : (byte?)Convert.ToByte(rowS2[4]);
                         data.PRZ2 = rowS2[5].GetType() == typeof(DBNull) ? null : (byte?)Convert.ToByte(rowS2[5]);
@@ -279,10 +277,10 @@ namespace ERespondent.DataBaseImport
                         // keeps its default value. If several rows match, the last one wins.
                         if (rowS2[11].GetType() != typeof(DBNull))
                         {
-                            int cod = Convert.ToInt32(rowS2[11]);
+                            int code = Convert.ToInt32(rowS2[11]);
                             foreach (DataRow r in tableFuel.Rows)
                             {
-                                if (Convert.ToInt32(r[0]) == cod)
+                                if (Convert.ToInt32(r[0]) == code)
                                 {
                                     data.KodFuelBefore = Convert.ToInt32(r[1]);
                                 }
@@ -296,10 +294,10 @@ namespace ERespondent.DataBaseImport
                         // after the event.
                         if (rowS2[12].GetType() != typeof(DBNull))
                         {
-                            int cod = Convert.ToInt32(rowS2[12]);
+                            int code = Convert.ToInt32(rowS2[12]);
                             foreach (DataRow r in tableFuel.Rows)
                             {
-                                if (Convert.ToInt32(r[0]) == cod)
+                                if (Convert.ToInt32(r[0]) == code)
                                 {
                                     data.KodFuelAfter = Convert.ToInt32(r[1]);
                                 }
@@ -327,7 +325,7 @@ namespace ERespondent.DataBaseImport
                         // assign a RowIndex.
                         if (!(data.PRZ1 == 0 && data.PRZ2 == 0 && data.PRZ3 == 0))
                         {
-                            v.Section2_MVT.Add(data);
+                            newVersion.Section2_MVT.Add(data);
                         }
                     }
 
@@ -353,7 +351,7 @@ namespace ERespondent.DataBaseImport
                         data.Complete4 = rowS3[15].GetType() == typeof(DBNull) ? null : (float?)Convert.ToSingle(rowS3[15]);
                         // Plan and task rows do not set Version directly. They are linked only by
                         // being added to the version's collections.
-                        v.Section3_Plan.Add(data);
+                        newVersion.Section3_Plan.Add(data);
                     }
                     //Заполняем раздел 3 Задачи.
                     foreach (DataRow rowS3 in tableS3Task.Rows)
@@ -363,7 +361,7 @@ namespace ERespondent.DataBaseImport
                         data.InFact = rowS3[4].GetType() == typeof(DBNull) ? null : (decimal?)Convert.ToDecimal(rowS3[4]);
                         data.TargetYear = rowS3[5].GetType() == typeof(DBNull) ? null : (decimal?)Convert.ToDecimal(rowS3[5]);
                         data.TargetFact = rowS3[6].GetType() == typeof(DBNull) ? null : (decimal?)Convert.ToDecimal(rowS3[6]);
-                        v.Section3_Task.Add(data);
+                        newVersion.Section3_Task.Add(data);
                     }
                     //Заполняем раздел Справка 1.
                     foreach (DataRow rowS in ticket.Rows)
@@ -371,7 +369,7 @@ namespace ERespondent.DataBaseImport
                         var data = new Ticket();
                         data.Period = rowS[3].GetType() == typeof(DBNull) ? null : Convert.ToString(rowS[3]);
                         data.Okpo = rowS[4].GetType() == typeof(DBNull) ? null : Convert.ToString(rowS[4]);
-                        data.FinalResultAsBoolean = rowS[5].GetType() == typeof(DBNull) ? null : (bool?)Convert.ToBoolean(rowS[5]); ;
+                        data.FinalResultAsBoolean = rowS[5].GetType() == typeof(DBNull) ? null : (bool?)Convert.ToBoolean(rowS[5]);
                         // FinalResult is not null-checked. Convert.ToString turns DBNull into an
                         // empty string rather than null.
                         data.FinalResult = Convert.ToString(rowS[6]);
@@ -379,7 +377,7 @@ namespace ERespondent.DataBaseImport
                         data.DetalizationValue = rowS[8].GetType() == typeof(DBNull) ? null : Convert.ToString(rowS[8]);
                         data.OrgName = rowS[9].GetType() == typeof(DBNull) ? null : Convert.ToString(rowS[9]);
                         data.Phone = rowS[10].GetType() == typeof(DBNull) ? null : Convert.ToString(rowS[10]);
-                        v.Tickets.Add(data);
+                        newVersion.Tickets.Add(data);
                     }
                     //Заполняем раздел Справка 2.
                     foreach (DataRow rowS in comments.Rows)
@@ -390,14 +388,14 @@ namespace ERespondent.DataBaseImport
                         data.FIO = Convert.ToString(rowS[3]);
                         data.NumbetPhone = Convert.ToString(rowS[4]);
                         data.Email = Convert.ToString(rowS[5]);
-                        v.Comments.Add(data);
+                        newVersion.Comments.Add(data);
                     }
 
                     //Добавляем версию в список версий.
-                    report1.Versions.Add(v);
+                    newReport.Versions.Add(newVersion);
                 }
 
-                return report1;
+                return newReport;
             }
             return null;
         }
@@ -415,42 +413,40 @@ namespace ERespondent.DataBaseImport
         /// <param name="comments">Таблица с примечаниями.</param>
         public void FillDataTable(int versionId, SqlConnection conn, out DataTable tableS1, out DataTable tableS2, out DataTable tableS3Plan, out DataTable tableS3Task, out DataTable ticket, out DataTable comments)
         {
-            SqlCommand sqlReportDataS1;
+            SqlCommand command;
             SqlDataAdapter adapter = new SqlDataAdapter();
 
             tableS1 = new DataTable("Section1_TER");
-            // The table name here only labels the DataTable. The data is read from Section2_MVT
-            // below.
-            tableS2 = new DataTable("Section2_MVR");
+            tableS2 = new DataTable("Section2_MVT");
             tableS3Plan = new DataTable("Section3_Plan");
             tableS3Task = new DataTable("Section3_Task");
             ticket = new DataTable("Ticket");
             comments = new DataTable("Comments");
 
 
-            sqlReportDataS1 = new SqlCommand($"select * from Section1_TER where VersionId=" + versionId, conn);
-            adapter.SelectCommand = sqlReportDataS1;
+            command = new SqlCommand("select * from Section1_TER where VersionId=" + versionId, conn);
+            adapter.SelectCommand = command;
             adapter.Fill(tableS1);
 
-            sqlReportDataS1 = new SqlCommand($"select * from Section2_MVT where VersionId=" + versionId, conn);
-            adapter.SelectCommand = sqlReportDataS1;
+            command = new SqlCommand("select * from Section2_MVT where VersionId=" + versionId, conn);
+            adapter.SelectCommand = command;
             adapter.Fill(tableS2);
 
-            sqlReportDataS1 = new SqlCommand($"select * from Section3_Plan where VersionId=" + versionId, conn);
-            adapter.SelectCommand = sqlReportDataS1;
+            command = new SqlCommand("select * from Section3_Plan where VersionId=" + versionId, conn);
+            adapter.SelectCommand = command;
             adapter.Fill(tableS3Plan);
 
-            sqlReportDataS1 = new SqlCommand($"select * from Section3_Task where VersionId=" + versionId, conn);
-            adapter.SelectCommand = sqlReportDataS1;
+            command = new SqlCommand("select * from Section3_Task where VersionId=" + versionId, conn);
+            adapter.SelectCommand = command;
             adapter.Fill(tableS3Task);
 
             // The Ticket table links to a version through idVersion, not VersionId.
-            sqlReportDataS1 = new SqlCommand($"select * from Ticket where idVersion=" + versionId, conn);
-            adapter.SelectCommand = sqlReportDataS1;
+            command = new SqlCommand("select * from Ticket where idVersion=" + versionId, conn);
+            adapter.SelectCommand = command;
             adapter.Fill(ticket);
 
-            sqlReportDataS1 = new SqlCommand($"select * from Comments where VersionId=" + versionId, conn);
-            adapter.SelectCommand = sqlReportDataS1;
+            command = new SqlCommand("select * from Comments where VersionId=" + versionId, conn);
+            adapter.SelectCommand = command;
             adapter.Fill(comments);
         }
 
