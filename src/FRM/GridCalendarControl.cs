@@ -9,7 +9,7 @@ namespace ERespondent.FRM
         /// Set once in the constructor and only read afterwards, so the popup always refers to the
         /// same report panel and period.
         /// </summary>
-        private readonly ReportPanel _f;
+        private readonly ReportPanel _form;
         private readonly int _part;
         private readonly string _tagTable;
         private readonly int _year;
@@ -24,7 +24,7 @@ namespace ERespondent.FRM
             MinimumSize = Size;                 // Минимальный размер контрола
             DoubleBuffered = true;              // Двойная буферизация окна. Без неё весьма заметная анимация при ресайзинге окна
             ResizeRedraw = true;                // Перерисовывать всю клиентскую область при ресайзинге
-            _f = form;
+            _form = form;
             _part = part;
             _tagTable = tagTable;
             _year = year;
@@ -50,8 +50,8 @@ namespace ERespondent.FRM
             if (_tagTable.Equals("T1") || _tagTable.Equals("T2"))
             {
                 calendar.MinDate = new DateTime(_year, 1, 1);
-                var mounth = getQuarterMonth(_quarter, false);
-                calendar.MaxDate = new DateTime(_year, mounth, DateTime.DaysInMonth(_year, mounth));
+                var month = GetQuarterMonth(_quarter, false);
+                calendar.MaxDate = new DateTime(_year, month, DateTime.DaysInMonth(_year, month));
             }
             else
             {
@@ -60,11 +60,11 @@ namespace ERespondent.FRM
                 // year 2020 and quarter 1, that is 1 Jan 2019 to 31 Dec 2019. For quarter 3, it is
                 // 1 Jan 2019 to 30 Jun 2020.
                 calendar.MinDate = new DateTime(_year - 1, 1, 1);
-                var mounth = getQuarterMonth((_quarter - 1 == 0) ? 4 : (_quarter - 1), false);
+                var month = GetQuarterMonth((_quarter - 1 == 0) ? 4 : (_quarter - 1), false);
                 calendar.MaxDate = new DateTime(
                     (_quarter == 1) ? _year - 1 : _year,
-                    mounth,
-                    DateTime.DaysInMonth(_year, mounth)
+                    month,
+                    DateTime.DaysInMonth(_year, month)
                     );
             }
         }
@@ -77,28 +77,28 @@ namespace ERespondent.FRM
             // goes into column 3 of the current row as a culture-dependent short date string.
             if (_part == 1)
             {
-                if (_f.GridSection1.CurrentRow != null && _f.GridSection1.CurrentRow.Index >= 0)
+                if (_form.GridSection1.CurrentRow != null && _form.GridSection1.CurrentRow.Index >= 0)
                 {
-                    if (_f.GridSection1.CurrentCell != null)
+                    if (_form.GridSection1.CurrentCell != null)
                     {
                         // Marks the cell dirty before the value is written, so the grid treats the
                         // change as a pending edit.
-                        _f.GridSection1.NotifyCurrentCellDirty(true);
+                        _form.GridSection1.NotifyCurrentCellDirty(true);
                     }
-                    var x = _f.GridSection1.CurrentRow.Index;
-                    _f.GridSection1[3, x].Value = (calendar.SelectionRange.Start.ToShortDateString());
+                    var rowIndex = _form.GridSection1.CurrentRow.Index;
+                    _form.GridSection1[3, rowIndex].Value = calendar.SelectionRange.Start.ToShortDateString();
                 }
             }
             else
             {
-                if (_f.GridSection2.CurrentRow != null && _f.GridSection2.CurrentRow.Index >= 0)
+                if (_form.GridSection2.CurrentRow != null && _form.GridSection2.CurrentRow.Index >= 0)
                 {
-                    if (_f.GridSection2.CurrentCell != null)
+                    if (_form.GridSection2.CurrentCell != null)
                     {
-                        _f.GridSection2.NotifyCurrentCellDirty(true);
+                        _form.GridSection2.NotifyCurrentCellDirty(true);
                     }
-                    var x = _f.GridSection2.CurrentRow.Index;
-                    _f.GridSection2[3, x].Value = (calendar.SelectionRange.Start.ToShortDateString());
+                    var rowIndex = _form.GridSection2.CurrentRow.Index;
+                    _form.GridSection2[3, rowIndex].Value = calendar.SelectionRange.Start.ToShortDateString();
                 }
             }
             // The popup hides even when no row was current and nothing was written.
@@ -111,7 +111,7 @@ namespace ERespondent.FRM
         /// <param name="quarter">Номер квартала</param>
         /// <param name="isMin">Признак начального месяца квартала</param>
         /// <returns>Начальный/конечный месяц</returns>
-        private int getQuarterMonth(int quarter, bool isMin)
+        private int GetQuarterMonth(int quarter, bool isMin)
         {
             int month;
             switch (quarter)

@@ -61,7 +61,7 @@ namespace ERespondent.FRM
                 throw;
             }
         }
-        private void buttonSend_Click(object sender, EventArgs e)
+        private void buttonImport_Click(object sender, EventArgs e)
         {
             // The caller should read PathToXmlFile only when ShowDialog returns OK.
             DialogResult = DialogResult.OK;
@@ -124,7 +124,7 @@ namespace ERespondent.FRM
             buttonImport.TabIndex = 3;
             buttonImport.Text = "Импорт";
             buttonImport.UseVisualStyleBackColor = true;
-            buttonImport.Click += new EventHandler(buttonSend_Click);
+            buttonImport.Click += new EventHandler(buttonImport_Click);
             // 
             // labelStatusLoad
             // 

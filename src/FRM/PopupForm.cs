@@ -9,20 +9,20 @@ namespace ERespondent.FRM
 {
     public partial class PopupForm : Form
     {
-        private DbAccess _dbContext = new DbAccess();
+        private DbAccess _dbAccess = new DbAccess();
         public enum FormAction
         {
             Okpo,
             DestinationSave,
             CodeFuel
         }
-        private readonly ReportPanel _f;
+        private readonly ReportPanel _form;
         private readonly int _numberSection;
 
         public PopupForm(ReportPanel form, int numberSection)
         {
             InitializeComponent();
-            _f = form;
+            _form = form;
             _numberSection = numberSection;
         }
 
@@ -38,10 +38,10 @@ namespace ERespondent.FRM
                 // bound entity.
                 if (_numberSection != 3)
                 {
-                    _dbContext.Context.DestinationSaves.Load();
+                    _dbAccess.Context.DestinationSaves.Load();
                     // Local is sorted into a separate list, so the grid shows a snapshot and later
                     // changes to the context do not appear in it.
-                    dataGridViewDestination.DataSource = _dbContext.Context.DestinationSaves.Local.OrderBy(o => o.CodeDirection).ToList();
+                    dataGridViewDestination.DataSource = _dbAccess.Context.DestinationSaves.Local.OrderBy(o => o.CodeDirection).ToList();
                     dataGridViewDestination.Columns[0].Visible = false;
                     dataGridViewDestination.Columns[1].HeaderText = @"Код направлений";
                     dataGridViewDestination.Columns[1].FillWeight = 25;
@@ -53,8 +53,8 @@ namespace ERespondent.FRM
                 else
                 {
                     Text = @"Виды топлива и энергии";
-                    _dbContext.Context.TypeFuelEnergies.Load();
-                    dataGridViewDestination.DataSource = _dbContext.Context.TypeFuelEnergies.Local.OrderBy(o => o.CodeTypeFuel).ToList();
+                    _dbAccess.Context.TypeFuelEnergies.Load();
+                    dataGridViewDestination.DataSource = _dbAccess.Context.TypeFuelEnergies.Local.OrderBy(o => o.CodeTypeFuel).ToList();
                     dataGridViewDestination.Columns[0].Visible = false;
                     dataGridViewDestination.Columns[1].HeaderText = @"Код топлива";
                     dataGridViewDestination.Columns[1].FillWeight = 25;
@@ -87,38 +87,38 @@ namespace ERespondent.FRM
                     case 1:
                         // The chosen code goes into column 0 of the current row. Code "1" then
                         // removes that row.
-                        _f.GridSection1[0, _f.GridSection1.CurrentRow.Index].Value = row.Cells[1].Value;
+                        _form.GridSection1[0, _form.GridSection1.CurrentRow.Index].Value = row.Cells[1].Value;
                         try
                         {
                             if (row.Cells[1].Value.ToString().Equals("1")) // Код мероприятия равен 1
-                                _f.RemoveRow(_f.GridSection1, _f.GridSection1.CurrentCell.RowIndex);
+                                _form.RemoveRow(_form.GridSection1, _form.GridSection1.CurrentCell.RowIndex);
                         }
                         catch (InvalidOperationException ex)
                         {
-                            _f.GridSection1[0, _f.GridSection1.CurrentRow.Index].Value = null;
+                            _form.GridSection1[0, _form.GridSection1.CurrentRow.Index].Value = null;
                             MessageBox.Show(ex.Message, @"Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         }
                         // Clearing CurrentCell ends editing, so the written value is committed.
-                        _f.GridSection1.CurrentCell = null; // Закрываем ячейку (снимаем выделение)
+                        _form.GridSection1.CurrentCell = null; // Закрываем ячейку (снимаем выделение)
                         break;
                     case 2:
-                        _f.GridSection2[0, _f.GridSection2.CurrentRow.Index].Value = row.Cells[1].Value;
+                        _form.GridSection2[0, _form.GridSection2.CurrentRow.Index].Value = row.Cells[1].Value;
                         try
                         {
                             if (row.Cells[1].Value.ToString().Equals("1")) // Код мероприятия равен 1
-                                _f.RemoveRow(_f.GridSection2, _f.GridSection2.CurrentCell.RowIndex);
+                                _form.RemoveRow(_form.GridSection2, _form.GridSection2.CurrentCell.RowIndex);
                         }
                         catch (InvalidOperationException ex)
                         {
-                            _f.GridSection2[0, _f.GridSection2.CurrentRow.Index].Value = null;
+                            _form.GridSection2[0, _form.GridSection2.CurrentRow.Index].Value = null;
                             MessageBox.Show(ex.Message, @"Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         }
-                        _f.GridSection2.CurrentCell = null; // Закрываем ячейку (снимаем выделение)
+                        _form.GridSection2.CurrentCell = null; // Закрываем ячейку (снимаем выделение)
                         break;
                     case 3:
                         // Section 3 writes the code into whichever GridSection2 cell is current,
                         // not into a fixed column.
-                        _f.GridSection2[_f.GridSection2.CurrentCell.ColumnIndex, _f.GridSection2.CurrentCell.RowIndex].Value = row.Cells[1].Value;
+                        _form.GridSection2[_form.GridSection2.CurrentCell.ColumnIndex, _form.GridSection2.CurrentCell.RowIndex].Value = row.Cells[1].Value;
                         break;
                 }
                 // The window closes after any selection, whatever the section.
