@@ -130,7 +130,7 @@ namespace ERespondent.FRM
         private void NewVersion(object sender, EventArgs e)
         {
             if (CurrentVersion == null) return;
-            new CopyEntity(CurrentVersion).CopyDublicate();
+            new CopyEntity(CurrentVersion).CopyDuplicate();
             RefreshReports();
         }
 

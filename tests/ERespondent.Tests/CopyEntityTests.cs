@@ -83,7 +83,7 @@ namespace ERespondent.Tests
         public void NewVersionCopiesTheRowsIntoTheSameReport()
         {
             var original = Report2019();
-            new CopyEntity(original).CopyDublicate();
+            new CopyEntity(original).CopyDuplicate();
 
             var report = new DbAccess().GetAllReport().Single();
             Assert.Equal(2, report.Versions.Count);

@@ -101,7 +101,7 @@ namespace ERespondent.CLS.UtilityFunction
         /// Adds a copy of the original version to the same report as its new version, with its own
         /// dates, not yet controlled and without agreement date or receipts.
         /// </summary>
-        public void CopyDublicate()
+        public void CopyDuplicate()
         {
             DbAccess dbAcc = new DbAccess();
             Version newVersion = dbAcc.CopyVersion(_origVersion);
