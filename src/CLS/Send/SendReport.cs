@@ -9,7 +9,6 @@ using ERespondent.CLS.XML;
 using ERespondent.Entity;
 using ERespondent.Service;
 using Version = ERespondent.Entity.Version;
-using AvCryptMail = Cryptos.AvCryptMail;
 using Cryptos;
 using ERespondent.CLS.UtilityFunction;
 

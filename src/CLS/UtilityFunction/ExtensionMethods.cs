@@ -20,20 +20,20 @@ namespace ERespondent.CLS.UtilityFunction
         /// </summary>
         public static string ReplaceSeparator(this String value)
         {
-            Regex regNet = new Regex(@"\d+\.?\d+");
-            Regex regLocal = new Regex(@"\d+\,?\d+");
+            Regex regPoint = new Regex(@"\d+\.?\d+");
+            Regex regComma = new Regex(@"\d+\,?\d+");
 
             Regex selectedRegex;
             string replacingSymbol;
 
             if (SEPARATOR_CULTURE.Equals(","))
             {
-                selectedRegex = regNet;
+                selectedRegex = regPoint;
                 replacingSymbol = ".";
             }
             else
             {
-                selectedRegex = regLocal;
+                selectedRegex = regComma;
                 replacingSymbol = ",";
             }
             if (selectedRegex.IsMatch(value))
