@@ -278,11 +278,11 @@ namespace ERespondent.DataBaseImport
                         if (rowS2[11].GetType() != typeof(DBNull))
                         {
                             int code = Convert.ToInt32(rowS2[11]);
-                            foreach (DataRow r in tableFuel.Rows)
+                            foreach (DataRow rowFuel in tableFuel.Rows)
                             {
-                                if (Convert.ToInt32(r[0]) == code)
+                                if (Convert.ToInt32(rowFuel[0]) == code)
                                 {
-                                    data.KodFuelBefore = Convert.ToInt32(r[1]);
+                                    data.KodFuelBefore = Convert.ToInt32(rowFuel[1]);
                                 }
                             }
                         }
@@ -295,11 +295,11 @@ namespace ERespondent.DataBaseImport
                         if (rowS2[12].GetType() != typeof(DBNull))
                         {
                             int code = Convert.ToInt32(rowS2[12]);
-                            foreach (DataRow r in tableFuel.Rows)
+                            foreach (DataRow rowFuel in tableFuel.Rows)
                             {
-                                if (Convert.ToInt32(r[0]) == code)
+                                if (Convert.ToInt32(rowFuel[0]) == code)
                                 {
-                                    data.KodFuelAfter = Convert.ToInt32(r[1]);
+                                    data.KodFuelAfter = Convert.ToInt32(rowFuel[1]);
                                 }
                             }
                         }

@@ -30,16 +30,16 @@ namespace ERespondent.FRM
             buttonImport.Enabled = false;
             try
             {
-                using (OpenFileDialog file = new OpenFileDialog())
+                using (OpenFileDialog dialog = new OpenFileDialog())
                 {
-                    file.Filter = "Xml документ (*.xml)|*.xml";
+                    dialog.Filter = "Xml документ (*.xml)|*.xml";
 
-                    if (DialogResult.OK == file.ShowDialog() && file.FileName.Length > 0)
+                    if (DialogResult.OK == dialog.ShowDialog() && dialog.FileName.Length > 0)
                     {
                         buttonImport.Enabled = true;
                         // The file is not read here; the note only means a file was selected.
                         labelStatusLoad.Visible = true;
-                        textBoxFilePath.Text = file.FileName;
+                        textBoxFilePath.Text = dialog.FileName;
                     }
                 }
             }

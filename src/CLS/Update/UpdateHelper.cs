@@ -84,14 +84,14 @@ namespace ERespondent.CLS.Update
 
             if (ApplicationDeployment.IsNetworkDeployed)
             {
-                ApplicationDeployment ad = ApplicationDeployment.CurrentDeployment;
+                ApplicationDeployment deployment = ApplicationDeployment.CurrentDeployment;
                 try
                 {
                     StatusUpdate("Проверка наличия обновлений...", IconState.Information);
                     worker.ReportProgress(30);
                     // Each catch below returns without logging a failure or reporting 100%, so the
                     // log ends at the check step.
-                    info = ad.CheckForDetailedUpdate();
+                    info = deployment.CheckForDetailedUpdate();
 
                 }
                 catch (DeploymentDownloadException dde)
@@ -147,7 +147,7 @@ namespace ERespondent.CLS.Update
                         worker.ReportProgress(100);
                         try
                         {
-                            ad.Update();
+                            deployment.Update();
                             StatusUpdate("Обновление завершено!", IconState.Warning);
                             MessageBox.Show("Обновление завершено. Требуется перезапустить приложение.",
                                 "Обновление", MessageBoxButtons.OK, MessageBoxIcon.Information);
