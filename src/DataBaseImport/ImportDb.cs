@@ -364,30 +364,30 @@ namespace ERespondent.DataBaseImport
                         newVersion.Section3_Task.Add(data);
                     }
                     //Заполняем раздел Справка 1.
-                    foreach (DataRow rowS in ticket.Rows)
+                    foreach (DataRow rowTicket in ticket.Rows)
                     {
                         var data = new Ticket();
-                        data.Period = rowS[3].GetType() == typeof(DBNull) ? null : Convert.ToString(rowS[3]);
-                        data.Okpo = rowS[4].GetType() == typeof(DBNull) ? null : Convert.ToString(rowS[4]);
-                        data.FinalResultAsBoolean = rowS[5].GetType() == typeof(DBNull) ? null : (bool?)Convert.ToBoolean(rowS[5]);
+                        data.Period = rowTicket[3].GetType() == typeof(DBNull) ? null : Convert.ToString(rowTicket[3]);
+                        data.Okpo = rowTicket[4].GetType() == typeof(DBNull) ? null : Convert.ToString(rowTicket[4]);
+                        data.FinalResultAsBoolean = rowTicket[5].GetType() == typeof(DBNull) ? null : (bool?)Convert.ToBoolean(rowTicket[5]);
                         // FinalResult is not null-checked. Convert.ToString turns DBNull into an
                         // empty string rather than null.
-                        data.FinalResult = Convert.ToString(rowS[6]);
-                        data.DateProcessing = rowS[7].GetType() == typeof(DBNull) ? null : (DateTime?)Convert.ToDateTime(rowS[7]);
-                        data.DetalizationValue = rowS[8].GetType() == typeof(DBNull) ? null : Convert.ToString(rowS[8]);
-                        data.OrgName = rowS[9].GetType() == typeof(DBNull) ? null : Convert.ToString(rowS[9]);
-                        data.Phone = rowS[10].GetType() == typeof(DBNull) ? null : Convert.ToString(rowS[10]);
+                        data.FinalResult = Convert.ToString(rowTicket[6]);
+                        data.DateProcessing = rowTicket[7].GetType() == typeof(DBNull) ? null : (DateTime?)Convert.ToDateTime(rowTicket[7]);
+                        data.DetalizationValue = rowTicket[8].GetType() == typeof(DBNull) ? null : Convert.ToString(rowTicket[8]);
+                        data.OrgName = rowTicket[9].GetType() == typeof(DBNull) ? null : Convert.ToString(rowTicket[9]);
+                        data.Phone = rowTicket[10].GetType() == typeof(DBNull) ? null : Convert.ToString(rowTicket[10]);
                         newVersion.Tickets.Add(data);
                     }
                     //Заполняем раздел Справка 2.
-                    foreach (DataRow rowS in comments.Rows)
+                    foreach (DataRow rowComment in comments.Rows)
                     {
                         var data = new Comment();
                         // Comment fields are converted without a null check, so DBNull becomes an
                         // empty string.
-                        data.FIO = Convert.ToString(rowS[3]);
-                        data.NumbetPhone = Convert.ToString(rowS[4]);
-                        data.Email = Convert.ToString(rowS[5]);
+                        data.FIO = Convert.ToString(rowComment[3]);
+                        data.NumbetPhone = Convert.ToString(rowComment[4]);
+                        data.Email = Convert.ToString(rowComment[5]);
                         newVersion.Comments.Add(data);
                     }
 

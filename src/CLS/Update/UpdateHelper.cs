@@ -129,7 +129,7 @@ namespace ERespondent.CLS.Update
                         StatusUpdate("Обнаружены обновления...", IconState.Information);
                         DialogResult dr = MessageBox.Show("Обнаружены новые обновления. Вы хотите обновить приложение сейчас?",
                             "Обнаружены обновления", MessageBoxButtons.OKCancel, MessageBoxIcon.Information);
-                        if (!(DialogResult.OK == dr))
+                        if (dr != DialogResult.OK)
                         {
                             doUpdate = false;
                         }
